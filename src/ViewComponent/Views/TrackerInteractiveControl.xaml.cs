@@ -651,7 +651,7 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
 
             try
             {
-                return Icon.ExtractAssociatedIcon(Application.ResourceAssembly.Location);
+                return System.Drawing.Icon.ExtractAssociatedIcon(Application.ResourceAssembly.Location);
             }
             catch
             {

@@ -1,0 +1,7 @@
+namespace CydaRel.Tracker.Core.ActivityComponent.Interfaces
+{
+    public interface IHybridWorkService
+    {
+        void LoadHybridWorkMode();
+    }
+}

@@ -1,0 +1,9 @@
+namespace CydaRel.Tracker.Core.ActivityComponent.Models
+{
+    public enum TrackerStatusEnum
+    {
+        Working,
+        Break,
+        Idle
+    }
+}

@@ -1,0 +1,8 @@
+namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker.Models
+{
+    public class ProjectAppEntity
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+    }
+}

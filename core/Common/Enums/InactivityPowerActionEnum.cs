@@ -1,0 +1,10 @@
+namespace CydaRel.Tracker.Core.Common.Enums
+{
+    public enum InactivityPowerActionEnum
+    {
+        LockOut,
+        Sleep,
+        SignOut,
+        ShutDown
+    }
+}

@@ -1,0 +1,8 @@
+namespace CydaRel.Tracker.Core.Common.Enums
+{
+    public enum TrackingOnEnum
+    {
+        Usage,
+        KeyboardAndMouse
+    }
+}

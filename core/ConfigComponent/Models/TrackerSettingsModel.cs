@@ -1,0 +1,15 @@
+using CydaRel.Tracker.Core.Common.Enums;
+
+namespace CydaRel.Tracker.Core.ConfigComponent.Models
+{
+    public class TrackerSettingsModel
+    {
+        public TrackingOnEnum TrackingBasedOn { get; set; }
+        public bool ShowAgentInTrayIcon { get; set; }
+        public bool BlockScreensOnIdle { get; set; }
+        public bool IsAutoUpdateEnable { get; set; }
+
+        /// <summary>1, 2 or 3 turns the Task Tracker on; any other value leaves the classic window.</summary>
+        public int TaskTrackerMode { get; set; }
+    }
+}

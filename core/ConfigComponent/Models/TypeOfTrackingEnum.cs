@@ -1,0 +1,8 @@
+namespace CydaRel.Tracker.Core.ConfigComponent.Models
+{
+    public enum TypeOfTrackingEnum
+    {
+        Automatic,
+        Manual
+    }
+}

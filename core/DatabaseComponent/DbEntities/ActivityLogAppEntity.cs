@@ -1,0 +1,13 @@
+using System;
+
+namespace CydaRel.Tracker.Core.DatabaseComponent.DbEntities
+{
+    /// <summary>A recorded span of the day, with the reason and comment the user gave for it.</summary>
+    public class ActivityLogAppEntity
+    {
+        public DateTime ApplicationStartTime { get; set; }
+        public DateTime ApplicationEndTime { get; set; }
+        public string UserComments { get; set; }
+        public Guid? BreakReasonId { get; set; }
+    }
+}

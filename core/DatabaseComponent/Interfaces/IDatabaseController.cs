@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace CydaRel.Tracker.Core.DatabaseComponent.Interfaces
+{
+    public interface IDatabaseController
+    {
+        /// <summary>Pushes what is not yet at the server; force sends even when nothing changed.</summary>
+        Task ForceSync(bool force);
+    }
+}

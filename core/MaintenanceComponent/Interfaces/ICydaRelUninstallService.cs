@@ -1,0 +1,7 @@
+namespace CydaRel.Tracker.Core.MaintenanceComponent.Interfaces
+{
+    public interface ICydaRelUninstallService
+    {
+        void Uninstall();
+    }
+}

@@ -1,0 +1,7 @@
+namespace CydaRel.Tracker.Core.Resources.Constants
+{
+    public enum UserPreferredTracking
+    {
+        NonProductive
+    }
+}

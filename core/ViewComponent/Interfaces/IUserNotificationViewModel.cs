@@ -1,0 +1,7 @@
+namespace CydaRel.Tracker.Core.ViewComponent.Interfaces
+{
+    public interface IUserNotificationViewModel
+    {
+        bool IsVisible { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels
+{
+    public interface IPlayStoreViewModel
+    {
+        void ClosePlayStoreOptionCommandHandler();
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+
+namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels
+{
+    /// <summary>The main window's view model; its implementation raises PropertyChanged.</summary>
+    public interface ITrackerInteractiveViewModel
+    {
+        event EventHandler SwitchViewHandler;
+
+        bool IsLoginViewVisible { get; }
+        bool IsWindowShouldBeDisplayedOnTop { get; }
+        bool IsIdleFullConfirmationVisible { get; }
+        bool IsHalfIdleTimeVisible { get; }
+        bool IsPlayStorePopupVisible { get; set; }
+        bool IsAppStorePopupVisible { get; set; }
+        bool IsSyncMessagePopupOpened { get; set; }
+        bool IsNotStartedAlertMessagePopUpOpend { get; set; }
+
+        void RefreshVisibilities();
+        string SetDashboardUrl();
+        string SetEditTimeUrl();
+        void SwitchToOtherRepresentation();
+        void LogoutCommandHandler();
+        void TryToTroubleShootSyncProblem();
+        void TryToTroubleShootNotWorkStartingProblem();
+        void SwitchIntoPersonalMode();
+        void SwithIntoWorkingModeFromPersonalMode();
+    }
+}

@@ -1,0 +1,6 @@
+namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.Views
+{
+    public interface IAppSummaryViewControl
+    {
+    }
+}
