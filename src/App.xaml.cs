@@ -237,9 +237,10 @@ namespace CydaRel.Tracker.Windows
                 dispatcherUnhandledExceptionEventArgs.Exception);
             Utilities.TryCatch(nameof(Current_DispatcherUnhandledException), async () =>
             {
+                // WPF reads Handled when the handler returns, so it is set before the first await.
+                dispatcherUnhandledExceptionEventArgs.Handled = true;
                 await _dayActivitySummaryService.CrashSync("Dispatcher Unhandled Exception")
                     .ConfigureAwait(false);
-                dispatcherUnhandledExceptionEventArgs.Handled = true;
             });
         }
 
@@ -250,9 +251,10 @@ namespace CydaRel.Tracker.Windows
                 dispatcherUnhandledExceptionEventArgs.Exception);
             Utilities.TryCatch(nameof(App_DispatcherUnhandledException), async () =>
             {
+                // WPF reads Handled when the handler returns, so it is set before the first await.
+                dispatcherUnhandledExceptionEventArgs.Handled = true;
                 await _dayActivitySummaryService.CrashSync("App Unhandled Exception")
                     .ConfigureAwait(false);
-                dispatcherUnhandledExceptionEventArgs.Handled = true;
             });
         }
 

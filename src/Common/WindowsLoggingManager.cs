@@ -8,12 +8,13 @@ namespace CydaRel.Tracker.Windows.Common
 {
     /// <summary>
     /// Writes the log to %localappdata%&lt;CydaRelDBPathNew&gt;\&lt;module&gt;\Logs\Tracker.log. Lines
-    /// are written under one lock, so every thread may log; FlushLog puts them on disk.
+    /// are written under one lock, so every thread may log; FlushLog puts them on disk. The file
+    /// is opened once per process, so every instance writes through the same stream.
     /// </summary>
     public class WindowsLoggingManager : ILoggingManager
     {
-        private readonly object _lock = new object();
-        private StreamWriter _writer;
+        private static readonly object _lock = new object();
+        private static StreamWriter _writer;
 
         public void Initialize(IConfigManager configManager)
         {
@@ -25,7 +26,7 @@ namespace CydaRel.Tracker.Windows.Common
 
             lock (_lock)
             {
-                _writer = new StreamWriter(new FileStream(Path.Combine(logFolder, "Tracker.log"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
+                _writer ??= new StreamWriter(new FileStream(Path.Combine(logFolder, "Tracker.log"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
             }
         }
 

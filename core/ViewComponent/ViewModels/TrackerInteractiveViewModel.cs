@@ -1,8 +1,181 @@
+using System;
+using CydaRel.Tracker.Core.Common;
+using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
+using CydaRel.Tracker.Core.ViewComponent.Models;
+
 namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 {
-    public class TrackerInteractiveViewModel
+    /// <summary>
+    /// The main window's state: which screen shows (login, forgot password, employee code or the
+    /// tracker), which page of the tracker, and the overlays and popups above them.
+    /// </summary>
+    public class TrackerInteractiveViewModel : BindableBase, ITrackerInteractiveViewModel
     {
+        #region Fields
+
+        private readonly IInMemoryDb _inMemoryDb;
+        private readonly ILoggingManager _loggingManager;
+
+        private TrackerScreenEnum? _currentScreen;
+        private TrackerPageEnum _currentPage = TrackerPageEnum.Timer;
+        private bool _isReadonlyRepresentationVisible;
+        private bool _isWindowShouldBeDisplayedOnTop;
+        private bool _isIdleFullConfirmationVisible;
+        private bool _isHalfIdleTimeVisible;
+        private bool _isInternetAlertVisible;
+        private bool _isPlayStorePopupVisible;
+        private bool _isAppStorePopupVisible;
+        private bool _isSyncMessagePopupOpened;
+        private bool _isNotStartedAlertMessagePopUpOpend;
+        private bool _isCydaRelSyncVisible;
+        private bool _isSubscriptionEndedVisible;
+
+        #endregion
+
+        public TrackerInteractiveViewModel(IInMemoryDb inMemoryDb, ILoggingManager loggingManager)
+        {
+            _inMemoryDb = inMemoryDb;
+            _loggingManager = loggingManager;
+        }
+
         /// <summary>True once the Task Tracker window owns the screen.</summary>
         public static bool IsTaskTrackerShellActive { get; set; }
+
+        public event EventHandler SwitchViewHandler;
+
+        #region Screens and pages
+
+        public bool IsLoginViewVisible => _currentScreen == TrackerScreenEnum.Login;
+        public bool IsForgotPasswordViewVisible => _currentScreen == TrackerScreenEnum.ForgotPassword;
+        public bool IsEmployeeCodeViewVisible => _currentScreen == TrackerScreenEnum.EmployeeCode;
+        public bool IsTrackerViewVisible => _currentScreen == TrackerScreenEnum.Tracker;
+
+        public bool IsTimerPageVisible => _currentPage == TrackerPageEnum.Timer;
+        public bool IsActivityPageVisible => _currentPage == TrackerPageEnum.Activity;
+        public bool IsSummaryPageVisible => _currentPage == TrackerPageEnum.Summary;
+        public bool IsAppSummaryPageVisible => _currentPage == TrackerPageEnum.AppSummary;
+        public bool IsEventsPageVisible => _currentPage == TrackerPageEnum.Events;
+        public bool IsSettingsPageVisible => _currentPage == TrackerPageEnum.Settings;
+        public bool IsMoreOptionsPageVisible => _currentPage == TrackerPageEnum.MoreOptions;
+
+        /// <summary>The timer page shows either the usage (interactive) or the read-only representation.</summary>
+        public bool IsReadonlyRepresentationVisible
+        {
+            get => _isReadonlyRepresentationVisible;
+            set
+            {
+                if (SetProperty(ref _isReadonlyRepresentationVisible, value))
+                {
+                    RaisePropertyChanged(nameof(IsUsageRepresentationVisible));
+                }
+            }
+        }
+
+        public bool IsUsageRepresentationVisible => !_isReadonlyRepresentationVisible;
+
+        public void ShowScreen(TrackerScreenEnum screen)
+        {
+            _loggingManager.Info($"Showing the {screen} screen", nameof(ShowScreen), nameof(TrackerInteractiveViewModel));
+            _currentScreen = screen;
+            RaisePropertyChanged(nameof(IsLoginViewVisible));
+            RaisePropertyChanged(nameof(IsForgotPasswordViewVisible));
+            RaisePropertyChanged(nameof(IsEmployeeCodeViewVisible));
+            RaisePropertyChanged(nameof(IsTrackerViewVisible));
+
+            // The tracker always opens on its Home tab.
+            if (screen == TrackerScreenEnum.Tracker)
+            {
+                SwitchViewHandler?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public void ShowPage(TrackerPageEnum page)
+        {
+            _currentPage = page;
+            RaisePropertyChanged(nameof(IsTimerPageVisible));
+            RaisePropertyChanged(nameof(IsActivityPageVisible));
+            RaisePropertyChanged(nameof(IsSummaryPageVisible));
+            RaisePropertyChanged(nameof(IsAppSummaryPageVisible));
+            RaisePropertyChanged(nameof(IsEventsPageVisible));
+            RaisePropertyChanged(nameof(IsSettingsPageVisible));
+            RaisePropertyChanged(nameof(IsMoreOptionsPageVisible));
+        }
+
+        public void SwitchToOtherRepresentation()
+        {
+            IsReadonlyRepresentationVisible = !IsReadonlyRepresentationVisible;
+        }
+
+        #endregion
+
+        #region Overlays and popups
+
+        public bool IsWindowShouldBeDisplayedOnTop { get => _isWindowShouldBeDisplayedOnTop; set => SetProperty(ref _isWindowShouldBeDisplayedOnTop, value); }
+        public bool IsIdleFullConfirmationVisible { get => _isIdleFullConfirmationVisible; set => SetProperty(ref _isIdleFullConfirmationVisible, value); }
+        public bool IsHalfIdleTimeVisible { get => _isHalfIdleTimeVisible; set => SetProperty(ref _isHalfIdleTimeVisible, value); }
+        public bool IsInternetAlertVisible { get => _isInternetAlertVisible; set => SetProperty(ref _isInternetAlertVisible, value); }
+        public bool IsPlayStorePopupVisible { get => _isPlayStorePopupVisible; set => SetProperty(ref _isPlayStorePopupVisible, value); }
+        public bool IsAppStorePopupVisible { get => _isAppStorePopupVisible; set => SetProperty(ref _isAppStorePopupVisible, value); }
+        public bool IsSyncMessagePopupOpened { get => _isSyncMessagePopupOpened; set => SetProperty(ref _isSyncMessagePopupOpened, value); }
+        public bool IsNotStartedAlertMessagePopUpOpend { get => _isNotStartedAlertMessagePopUpOpend; set => SetProperty(ref _isNotStartedAlertMessagePopUpOpend, value); }
+        public bool IsCydaRelSyncVisible { get => _isCydaRelSyncVisible; set => SetProperty(ref _isCydaRelSyncVisible, value); }
+        public bool IsSubscriptionEndedVisible { get => _isSubscriptionEndedVisible; set => SetProperty(ref _isSubscriptionEndedVisible, value); }
+
+        /// <summary>Re-reads every flag, so the views and the converters that read the database update.</summary>
+        public void RefreshVisibilities()
+        {
+            RaisePropertyChanged(string.Empty);
+        }
+
+        #endregion
+
+        #region Links
+
+        public string SetDashboardUrl()
+        {
+            return SiteUrl() + "/dashboard";
+        }
+
+        public string SetEditTimeUrl()
+        {
+            return SiteUrl() + "/edit-time";
+        }
+
+        private string SiteUrl()
+        {
+            return _inMemoryDb.UserContextAppEntity.SiteUrl?.TrimEnd('/');
+        }
+
+        #endregion
+
+        #region Later issues
+
+        public void LogoutCommandHandler()
+        {
+            throw new NotImplementedException("issue 4");
+        }
+
+        public void SwitchIntoPersonalMode()
+        {
+            throw new NotImplementedException("issue 5");
+        }
+
+        public void SwithIntoWorkingModeFromPersonalMode()
+        {
+            throw new NotImplementedException("issue 5");
+        }
+
+        public void TryToTroubleShootSyncProblem()
+        {
+            throw new NotImplementedException("issue 8");
+        }
+
+        public void TryToTroubleShootNotWorkStartingProblem()
+        {
+            throw new NotImplementedException("issue 8");
+        }
+
+        #endregion
     }
 }

@@ -706,6 +706,8 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
         {
             // Disposed first so the icon disappears at once, before the sync runs.
             _notifyIcon.Dispose();
+            // Quit ends the application like the other exits, once the sync is done.
+            _inMemoryDb.IsExitInProgress = true;
             Utilities.TryCatch("Tray Icon Exit", async () =>
             {
                 await _dayActivitySummaryService

@@ -1,4 +1,5 @@
 using System;
+using CydaRel.Tracker.Core.ViewComponent.Models;
 
 namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels
 {
@@ -16,6 +17,8 @@ namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels
         bool IsSyncMessagePopupOpened { get; set; }
         bool IsNotStartedAlertMessagePopUpOpend { get; set; }
 
+        void ShowScreen(TrackerScreenEnum screen);
+        void ShowPage(TrackerPageEnum page);
         void RefreshVisibilities();
         string SetDashboardUrl();
         string SetEditTimeUrl();

@@ -1,0 +1,108 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
+using CydaRel.Tracker.Core.ApplicationComponent;
+using CydaRel.Tracker.Core.Common;
+using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
+
+namespace CydaRel.Tracker.Core.ActivityComponent
+{
+    /// <summary>
+    /// The day's records at the application's edges: the sync before exit or crash, and the
+    /// refresh of the views.
+    /// </summary>
+    public class DayActivitySummaryService : IDayActivitySummaryService
+    {
+        private readonly ILoggingManager _loggingManager;
+        private readonly IInMemoryDb _inMemoryDb;
+        private readonly IApplicationRegistryService _applicationRegistryService;
+        private readonly IUserContextRegistryService _userContextRegistryService;
+        private readonly IApplicationShutdownService _applicationShutdownService;
+        private readonly ITrackerInteractiveViewModel _trackerInteractiveViewModel;
+
+        /// <summary>Several crash handlers may fire at once: one sync runs at a time.</summary>
+        private readonly SemaphoreSlim _syncLock = new SemaphoreSlim(1, 1);
+
+        public DayActivitySummaryService(ILoggingManager loggingManager,
+            IInMemoryDb inMemoryDb,
+            IApplicationRegistryService applicationRegistryService,
+            IUserContextRegistryService userContextRegistryService,
+            IApplicationShutdownService applicationShutdownService,
+            ITrackerInteractiveViewModel trackerInteractiveViewModel)
+        {
+            _loggingManager = loggingManager;
+            _inMemoryDb = inMemoryDb;
+            _applicationRegistryService = applicationRegistryService;
+            _userContextRegistryService = userContextRegistryService;
+            _applicationShutdownService = applicationShutdownService;
+            _trackerInteractiveViewModel = trackerInteractiveViewModel;
+        }
+
+        /// <summary>
+        /// Saves what is pending because the application may be going away; never throws. When the
+        /// user is closing the application, it then ends it.
+        /// </summary>
+        public async Task CrashSync(string reason)
+        {
+            try
+            {
+                _loggingManager.Info($"Crash sync: {reason}");
+                await SavePendingAsync().ConfigureAwait(false);
+                _loggingManager.FlushLog();
+                if (_inMemoryDb.IsExitInProgress)
+                {
+                    _applicationShutdownService.ShutDown();
+                }
+            }
+            catch (Exception exception)
+            {
+                _loggingManager.Error(exception, nameof(CrashSync), nameof(DayActivitySummaryService));
+            }
+        }
+
+        /// <summary>The user's own exit: remembered as chosen, what is pending saved, the application ended.</summary>
+        public async Task ExitSync(string reason)
+        {
+            try
+            {
+                _loggingManager.Info($"Exit sync: {reason}");
+                _inMemoryDb.IsExitInProgress = true;
+                _applicationRegistryService.SaveUserExitedByChoiceInTheRegistry(true);
+                await SavePendingAsync().ConfigureAwait(false);
+                _loggingManager.FlushLog();
+            }
+            catch (Exception exception)
+            {
+                _loggingManager.Error(exception, nameof(ExitSync), nameof(DayActivitySummaryService));
+            }
+
+            _applicationShutdownService.ShutDown();
+        }
+
+        public Task RefreshViewsAsync()
+        {
+            _trackerInteractiveViewModel.RefreshVisibilities();
+            return Task.CompletedTask;
+        }
+
+        private async Task SavePendingAsync()
+        {
+            await _syncLock.WaitAsync().ConfigureAwait(false);
+            try
+            {
+                var userContext = _inMemoryDb.UserContextAppEntity;
+                if (userContext.IsDirty)
+                {
+                    _userContextRegistryService.SaveUserContextToRegistry(userContext, null);
+                }
+            }
+            finally
+            {
+                _syncLock.Release();
+            }
+        }
+    }
+}

@@ -1,0 +1,98 @@
+using System.Threading.Tasks;
+using CydaRel.Tracker.Core.ActivityComponent.TrackingProcessors.Interfaces;
+using CydaRel.Tracker.Core.Common;
+using CydaRel.Tracker.Core.Common.Interfaces;
+using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
+using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
+using CydaRel.Tracker.Core.ViewComponent.Models;
+using Unity;
+
+namespace CydaRel.Tracker.Core.ApplicationComponent
+{
+    /// <summary>
+    /// Brings the application up: the saved contexts, the services that run for the life of the
+    /// program, the main window and its first screen.
+    /// </summary>
+    public class ApplicationController : IApplicationController
+    {
+        private readonly IUnityContainer _unityContainer;
+        private readonly ILoggingManager _loggingManager;
+        private readonly IInMemoryDb _inMemoryDb;
+        private readonly ITaskWrapper _taskWrapper;
+        private readonly IUserContextRegistryService _userContextRegistryService;
+        private readonly IDeviceDetailsService _deviceDetailsService;
+        private readonly ISilentModeHelper _silentModeHelper;
+        private readonly ITrackerInteractiveViewModel _trackerInteractiveViewModel;
+
+        public ApplicationController(IUnityContainer unityContainer,
+            ILoggingManager loggingManager,
+            IInMemoryDb inMemoryDb,
+            ITaskWrapper taskWrapper,
+            IUserContextRegistryService userContextRegistryService,
+            IDeviceDetailsService deviceDetailsService,
+            ISilentModeHelper silentModeHelper,
+            ITrackerInteractiveViewModel trackerInteractiveViewModel)
+        {
+            _unityContainer = unityContainer;
+            _loggingManager = loggingManager;
+            _inMemoryDb = inMemoryDb;
+            _taskWrapper = taskWrapper;
+            _userContextRegistryService = userContextRegistryService;
+            _deviceDetailsService = deviceDetailsService;
+            _silentModeHelper = silentModeHelper;
+            _trackerInteractiveViewModel = trackerInteractiveViewModel;
+        }
+
+        public Task Initialize()
+        {
+            _loggingManager.Enter(nameof(Initialize), nameof(ApplicationController));
+
+            #region Saved contexts
+
+            Utilities.TryCatch("Loading the saved user context", () =>
+            {
+                _inMemoryDb.UserContextAppEntity = _userContextRegistryService.GetUserContextFromRegistry() ?? new UserContextAppEntity();
+            });
+
+            Utilities.TryCatch("Loading the device context", () =>
+            {
+                _inMemoryDb.DeviceContextAppEntity.TrackerVersion = _deviceDetailsService.GetTrackerVersion();
+                _inMemoryDb.DeviceContextAppEntity.IsApplicationRunningInSilentMode = _silentModeHelper.IsTheApplicationRunningInSilentMode(true);
+            });
+
+            #endregion
+
+            #region Services for the life of the program
+
+            Utilities.TryCatch("Starting the screen lock handler", () => _unityContainer.Resolve<IScreenLockHandler>().initialize());
+            Utilities.TryCatch("Starting the user activity observer", () => _unityContainer.Resolve<IUserLastActiveOnTrackingObservable>().Initialize());
+            Utilities.TryCatch("Starting the auto update", () => _unityContainer.Resolve<IAutoUpdateService>().Initialize());
+
+            #endregion
+
+            // The window is a UI object: it is built and shown on the UI thread.
+            _taskWrapper.ExecuteFunctionInUiThread("Showing the main window", () =>
+            {
+                var trackerInteractiveControl = _unityContainer.Resolve<ITrackerInteractiveControl>();
+                trackerInteractiveControl.Initialize();
+                trackerInteractiveControl.BringToForeground();
+                _trackerInteractiveViewModel.ShowScreen(IsUserLoggedIn() ? TrackerScreenEnum.Tracker : TrackerScreenEnum.Login);
+            });
+
+            _loggingManager.Exit(nameof(Initialize), nameof(ApplicationController));
+            return Task.CompletedTask;
+        }
+
+        /// <summary>A saved user who did not log out, with the token the server gave.</summary>
+        private bool IsUserLoggedIn()
+        {
+            var userContext = _inMemoryDb.UserContextAppEntity;
+            return userContext.UserId.HasValue
+                   && !string.IsNullOrWhiteSpace(userContext.BearerToken)
+                   && !userContext.IsUserLoggedOut;
+        }
+    }
+}

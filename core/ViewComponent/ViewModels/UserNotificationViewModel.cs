@@ -1,0 +1,15 @@
+using CydaRel.Tracker.Core.Common;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces;
+
+namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
+{
+    /// <summary>A notice to the user; while it shows, the store popups stay closed.</summary>
+    public class UserNotificationViewModel : BindableBase, IUserNotificationViewModel
+    {
+        private bool _isVisible;
+        private string _message;
+
+        public bool IsVisible { get => _isVisible; set => SetProperty(ref _isVisible, value); }
+        public string Message { get => _message; set => SetProperty(ref _message, value); }
+    }
+}
