@@ -10,6 +10,8 @@ using CydaRel.Tracker.Core.ConfigComponent;
 using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.ServerComponent;
+using CydaRel.Tracker.Core.ServerComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Services;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
@@ -43,6 +45,7 @@ namespace CydaRel.Tracker.Core
             container.RegisterSingleton<INativeEnvironmentWrapper, NativeEnvironmentWrapper>();
             container.RegisterSingleton<ICydaRelDerivedConstantsProvider, CydaRelDerivedConstantsProvider>();
             container.RegisterSingleton<IApplicationDateTimeService, ApplicationDateTimeService>();
+            container.RegisterSingleton<ITrackerServerClient, TrackerServerClient>();
             container.RegisterSingleton<ICydaRelCommandManager, CydaRelCommandManager>("MainQueue");
             container.RegisterSingleton<IApplicationController, ApplicationController>();
             container.RegisterSingleton<IDayActivitySummaryService, DayActivitySummaryService>();

@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using CydaRel.Tracker.Core.ActivityComponent.TrackingProcessors.Interfaces;
 using CydaRel.Tracker.Core.Common;
@@ -5,6 +6,8 @@ using CydaRel.Tracker.Core.Common.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
+using CydaRel.Tracker.Core.ServerComponent;
+using CydaRel.Tracker.Core.ServerComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
 using CydaRel.Tracker.Core.ViewComponent.Models;
@@ -26,6 +29,7 @@ namespace CydaRel.Tracker.Core.ApplicationComponent
         private readonly IDeviceDetailsService _deviceDetailsService;
         private readonly ISilentModeHelper _silentModeHelper;
         private readonly ITrackerInteractiveViewModel _trackerInteractiveViewModel;
+        private readonly ITrackerServerClient _trackerServerClient;
 
         public ApplicationController(IUnityContainer unityContainer,
             ILoggingManager loggingManager,
@@ -34,8 +38,10 @@ namespace CydaRel.Tracker.Core.ApplicationComponent
             IUserContextRegistryService userContextRegistryService,
             IDeviceDetailsService deviceDetailsService,
             ISilentModeHelper silentModeHelper,
-            ITrackerInteractiveViewModel trackerInteractiveViewModel)
+            ITrackerInteractiveViewModel trackerInteractiveViewModel,
+            ITrackerServerClient trackerServerClient)
         {
+            _trackerServerClient = trackerServerClient;
             _unityContainer = unityContainer;
             _loggingManager = loggingManager;
             _inMemoryDb = inMemoryDb;
@@ -46,7 +52,7 @@ namespace CydaRel.Tracker.Core.ApplicationComponent
             _trackerInteractiveViewModel = trackerInteractiveViewModel;
         }
 
-        public Task Initialize()
+        public async Task Initialize()
         {
             _loggingManager.Enter(nameof(Initialize), nameof(ApplicationController));
 
@@ -79,11 +85,40 @@ namespace CydaRel.Tracker.Core.ApplicationComponent
                 var trackerInteractiveControl = _unityContainer.Resolve<ITrackerInteractiveControl>();
                 trackerInteractiveControl.Initialize();
                 trackerInteractiveControl.BringToForeground();
-                _trackerInteractiveViewModel.ShowScreen(IsUserLoggedIn() ? TrackerScreenEnum.Tracker : TrackerScreenEnum.Login);
             });
 
+            _trackerInteractiveViewModel.ShowScreen(await StartScreenAsync().ConfigureAwait(false));
             _loggingManager.Exit(nameof(Initialize), nameof(ApplicationController));
-            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The tracker for a saved user whose token the server still takes, with its fresh
+        /// configuration; else the login screen. Out of reach, the tracker waits behind the
+        /// connection notice.
+        /// </summary>
+        private async Task<TrackerScreenEnum> StartScreenAsync()
+        {
+            if (!IsUserLoggedIn())
+            {
+                return TrackerScreenEnum.Login;
+            }
+
+            try
+            {
+                await _trackerServerClient.LoadTrackerConfigAsync().ConfigureAwait(false);
+            }
+            catch (ServerException exception) when (exception.IsUnauthorized)
+            {
+                _loggingManager.Info("The saved token was refused: the user logs in again.");
+                return TrackerScreenEnum.Login;
+            }
+            catch (Exception exception)
+            {
+                _loggingManager.Error(exception, nameof(StartScreenAsync), nameof(ApplicationController));
+                _trackerInteractiveViewModel.IsInternetAlertVisible = true;
+            }
+
+            return TrackerScreenEnum.Tracker;
         }
 
         /// <summary>A saved user who did not log out, with the token the server gave.</summary>

@@ -13,5 +13,7 @@ namespace CydaRel.Tracker.Windows.ConfigComponent
         public string CydaRelDBPathNew => ConfigurationManager.AppSettings["CydaRelDBPathNew"];
 
         public string Environment => ConfigurationManager.AppSettings["Environment"];
+
+        public string ServerBaseAddress => ConfigurationManager.AppSettings["ServerBaseAddress"];
     }
 }

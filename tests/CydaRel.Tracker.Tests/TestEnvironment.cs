@@ -13,6 +13,7 @@ namespace CydaRel.Tracker.Tests
         public bool IsEnvironmentEnabled { get; set; } = true;
         public string CydaRelDBPathNew { get; set; } = Path.DirectorySeparatorChar + "CydaRel";
         public string Environment { get; set; } = "Production";
+        public string ServerBaseAddress { get; set; } = "http://localhost:1/";
     }
 
     /// <summary>

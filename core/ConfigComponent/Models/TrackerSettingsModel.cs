@@ -11,5 +11,8 @@ namespace CydaRel.Tracker.Core.ConfigComponent.Models
 
         /// <summary>1, 2 or 3 turns the Task Tracker on; any other value leaves the classic window.</summary>
         public int TaskTrackerMode { get; set; }
+
+        /// <summary>The company needs each user's employee code before tracking.</summary>
+        public bool IsEmployeeCodeRequired { get; set; }
     }
 }

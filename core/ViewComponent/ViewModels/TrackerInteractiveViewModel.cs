@@ -1,6 +1,11 @@
 using System;
+using System.Threading.Tasks;
 using CydaRel.Tracker.Core.Common;
+using CydaRel.Tracker.Core.Common.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
+using CydaRel.Tracker.Core.ServerComponent;
+using CydaRel.Tracker.Core.ServerComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Core.ViewComponent.Models;
 
@@ -16,6 +21,9 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         private readonly IInMemoryDb _inMemoryDb;
         private readonly ILoggingManager _loggingManager;
+        private readonly ITaskWrapper _taskWrapper;
+        private readonly ITrackerServerClient _trackerServerClient;
+        private readonly IUserContextRegistryService _userContextRegistryService;
 
         private TrackerScreenEnum? _currentScreen;
         private TrackerPageEnum _currentPage = TrackerPageEnum.Timer;
@@ -33,10 +41,17 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         #endregion
 
-        public TrackerInteractiveViewModel(IInMemoryDb inMemoryDb, ILoggingManager loggingManager)
+        public TrackerInteractiveViewModel(IInMemoryDb inMemoryDb,
+            ILoggingManager loggingManager,
+            ITaskWrapper taskWrapper,
+            ITrackerServerClient trackerServerClient,
+            IUserContextRegistryService userContextRegistryService)
         {
             _inMemoryDb = inMemoryDb;
             _loggingManager = loggingManager;
+            _taskWrapper = taskWrapper;
+            _trackerServerClient = trackerServerClient;
+            _userContextRegistryService = userContextRegistryService;
         }
 
         /// <summary>True once the Task Tracker window owns the screen.</summary>
@@ -122,10 +137,36 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         public bool IsCydaRelSyncVisible { get => _isCydaRelSyncVisible; set => SetProperty(ref _isCydaRelSyncVisible, value); }
         public bool IsSubscriptionEndedVisible { get => _isSubscriptionEndedVisible; set => SetProperty(ref _isSubscriptionEndedVisible, value); }
 
-        /// <summary>Re-reads every flag, so the views and the converters that read the database update.</summary>
+        /// <summary>
+        /// Re-reads every flag, so the views and the converters that read the database update;
+        /// while the server is out of reach, tries it again.
+        /// </summary>
         public void RefreshVisibilities()
         {
+            if (IsInternetAlertVisible)
+            {
+                _taskWrapper.ExecuteAsyncFunctionInNewThread("Reaching the server again", ReconnectAsync);
+            }
+
             RaisePropertyChanged(string.Empty);
+        }
+
+        private async Task ReconnectAsync()
+        {
+            try
+            {
+                await _trackerServerClient.LoadTrackerConfigAsync().ConfigureAwait(false);
+                IsInternetAlertVisible = false;
+            }
+            catch (ServerException exception) when (exception.IsUnauthorized)
+            {
+                IsInternetAlertVisible = false;
+                ShowScreen(TrackerScreenEnum.Login);
+            }
+            catch (Exception exception)
+            {
+                _loggingManager.Error(exception, nameof(ReconnectAsync), nameof(TrackerInteractiveViewModel));
+            }
         }
 
         #endregion
@@ -149,12 +190,34 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         #endregion
 
-        #region Later issues
+        #region Log out
 
         public void LogoutCommandHandler()
         {
-            throw new NotImplementedException("issue 4");
+            _taskWrapper.ExecuteAsyncFunctionInNewThread(nameof(LogoutCommandHandler), LogoutAsync);
         }
+
+        /// <summary>Ends the session at the server, marks the saved context logged out and shows the login screen.</summary>
+        public async Task LogoutAsync()
+        {
+            try
+            {
+                await _trackerServerClient.LogoutAsync().ConfigureAwait(false);
+            }
+            catch (Exception exception)
+            {
+                _loggingManager.Error(exception, nameof(LogoutAsync), nameof(TrackerInteractiveViewModel));
+            }
+
+            var userContext = _inMemoryDb.UserContextAppEntity;
+            userContext.IsUserLoggedOut = true;
+            _userContextRegistryService.SaveUserContextToRegistry(userContext, nameof(userContext.IsUserLoggedOut));
+            ShowScreen(TrackerScreenEnum.Login);
+        }
+
+        #endregion
+
+        #region Later issues
 
         public void SwitchIntoPersonalMode()
         {

@@ -34,7 +34,7 @@ namespace CydaRel.Tracker.Tests.Application
         }
 
         [Fact]
-        public void AStartWithASavedUserShowsTheTrackerScreen()
+        public void AStartWithASavedUserAndNoServerShowsTheTrackerBehindTheConnectionNotice()
         {
             var userId = Guid.NewGuid();
             _container.Resolve<IUserContextRegistryService>().SaveUserContextToRegistry(
@@ -42,8 +42,8 @@ namespace CydaRel.Tracker.Tests.Application
 
             _container.Resolve<IApplicationController>().Initialize().Wait();
 
-            Assert.False(MainViewModel.IsLoginViewVisible);
             Assert.True(MainViewModel.IsTrackerViewVisible);
+            Assert.True(MainViewModel.IsInternetAlertVisible);
             Assert.Equal(userId, _container.Resolve<IInMemoryDb>().UserContextAppEntity.UserId);
         }
 

@@ -12,6 +12,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels
         bool IsWindowShouldBeDisplayedOnTop { get; }
         bool IsIdleFullConfirmationVisible { get; }
         bool IsHalfIdleTimeVisible { get; }
+        bool IsInternetAlertVisible { get; set; }
         bool IsPlayStorePopupVisible { get; set; }
         bool IsAppStorePopupVisible { get; set; }
         bool IsSyncMessagePopupOpened { get; set; }

@@ -1,0 +1,25 @@
+using System;
+using System.Threading.Tasks;
+using CydaRel.Tracker.Core.ServerComponent.Models;
+
+namespace CydaRel.Tracker.Core.ServerComponent.Interfaces
+{
+    /// <summary>
+    /// The back-end. A refusal throws ServerException with the server's message; a network
+    /// failure throws what the HTTP client throws.
+    /// </summary>
+    public interface ITrackerServerClient
+    {
+        Task<LoginResponseModel> LoginAsync(string email, string password);
+
+        /// <summary>Logs in to the chosen company and keeps its configuration in the in-memory db.</summary>
+        Task<TrackerConfigResponseModel> CompanyLoginAsync(string loginToken, Guid companyId);
+
+        /// <summary>Fetches the configuration with the saved token into the in-memory db.</summary>
+        Task LoadTrackerConfigAsync();
+
+        Task ResetPasswordAsync(string email, string newPassword);
+        Task SaveEmployeeCodeAsync(string employeeCode);
+        Task LogoutAsync();
+    }
+}

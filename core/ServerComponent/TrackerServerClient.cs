@@ -1,0 +1,116 @@
+using System;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading.Tasks;
+using CydaRel.Tracker.Core.Common;
+using CydaRel.Tracker.Core.Common.ConfigManager;
+using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
+using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.ServerComponent.Interfaces;
+using CydaRel.Tracker.Core.ServerComponent.Models;
+using Newtonsoft.Json;
+
+namespace CydaRel.Tracker.Core.ServerComponent
+{
+    /// <summary>HTTP and JSON to the configured server, with the user context's token once logged in.</summary>
+    public class TrackerServerClient : ITrackerServerClient
+    {
+        private class ServerErrorModel
+        {
+            public string Message { get; set; }
+            public string Code { get; set; }
+        }
+
+        private readonly HttpClient _httpClient;
+        private readonly IInMemoryDb _inMemoryDb;
+        private readonly IApplicationDateTimeService _applicationDateTimeService;
+        private readonly ILoggingManager _loggingManager;
+
+        public TrackerServerClient(IConfigManager configManager, IInMemoryDb inMemoryDb,
+            IApplicationDateTimeService applicationDateTimeService, ILoggingManager loggingManager)
+        {
+            _httpClient = new HttpClient { BaseAddress = new Uri(configManager.ServerBaseAddress), Timeout = TimeSpan.FromSeconds(30) };
+            _inMemoryDb = inMemoryDb;
+            _applicationDateTimeService = applicationDateTimeService;
+            _loggingManager = loggingManager;
+        }
+
+        #region Account
+
+        public Task<LoginResponseModel> LoginAsync(string email, string password)
+        {
+            return SendAsync<LoginResponseModel>(HttpMethod.Post, "api/auth/login", new { email, password }, null);
+        }
+
+        public async Task<TrackerConfigResponseModel> CompanyLoginAsync(string loginToken, Guid companyId)
+        {
+            var response = await SendAsync<TrackerConfigResponseModel>(HttpMethod.Post, "api/auth/company-login", new { companyId }, loginToken).ConfigureAwait(false);
+            KeepTrackerConfig(response);
+            return response;
+        }
+
+        public async Task LoadTrackerConfigAsync()
+        {
+            KeepTrackerConfig(await SendAsync<TrackerConfigResponseModel>(HttpMethod.Get, "api/tracker-config", null, BearerToken()).ConfigureAwait(false));
+        }
+
+        public Task ResetPasswordAsync(string email, string newPassword)
+        {
+            return SendAsync<object>(HttpMethod.Post, "api/auth/reset-password", new { email, newPassword }, null);
+        }
+
+        public Task SaveEmployeeCodeAsync(string employeeCode)
+        {
+            return SendAsync<object>(HttpMethod.Post, "api/employee-code", new { employeeCode }, BearerToken());
+        }
+
+        public Task LogoutAsync()
+        {
+            return SendAsync<object>(HttpMethod.Post, "api/auth/logout", null, BearerToken());
+        }
+
+        #endregion
+
+        private string BearerToken()
+        {
+            return _inMemoryDb.UserContextAppEntity.BearerToken;
+        }
+
+        private void KeepTrackerConfig(TrackerConfigResponseModel response)
+        {
+            _inMemoryDb.TrackerConfigFromServer = response.TrackerConfig;
+            _applicationDateTimeService.SetServerUtcDateTime(response.ServerUtcNow);
+        }
+
+        private async Task<T> SendAsync<T>(HttpMethod method, string path, object body, string bearerToken)
+        {
+            _loggingManager.Info($"Server request {method} {path}");
+            using (var request = new HttpRequestMessage(method, path))
+            {
+                if (body != null)
+                {
+                    request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+                }
+
+                if (!string.IsNullOrWhiteSpace(bearerToken))
+                {
+                    request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", bearerToken);
+                }
+
+                using (var response = await _httpClient.SendAsync(request).ConfigureAwait(false))
+                {
+                    var content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        var error = Utilities.TryCatchFunc("Reading the server's refusal", () => JsonConvert.DeserializeObject<ServerErrorModel>(content), null);
+                        _loggingManager.Info($"Server refused {method} {path}: {(int)response.StatusCode} {error?.Message}");
+                        throw new ServerException((int)response.StatusCode, error?.Code, error?.Message ?? response.ReasonPhrase);
+                    }
+
+                    return JsonConvert.DeserializeObject<T>(content);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,82 @@
+// Part of the back-end stand-in (see Program.cs): the in-memory store.
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace CydaRel.Tracker.ServerStub
+{
+    public class CompanyRecord
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+        public string EmailDomain { get; set; }
+        public bool AllowAutoUserCreation { get; set; }
+        public int? IdleTimeAlertInMin { get; set; }
+        public bool IsAutoStartTracker { get; set; }
+        public JsonObject TrackerConfig { get; set; }
+    }
+
+    public class MembershipRecord
+    {
+        public Guid CompanyId { get; set; }
+        public string EmployeeCode { get; set; }
+    }
+
+    public class UserRecord
+    {
+        public Guid Id { get; set; }
+        public string Email { get; set; }
+        public string Password { get; set; }
+        public string FirstName { get; set; }
+        public List<MembershipRecord> Memberships { get; set; } = new List<MembershipRecord>();
+    }
+
+    /// <summary>A token's holder: a user, and the company once one is chosen.</summary>
+    public record Session(Guid UserId, Guid? CompanyId);
+
+    public class TrackerStore
+    {
+        private class Seed
+        {
+            public List<CompanyRecord> Companies { get; set; }
+            public List<UserRecord> Users { get; set; }
+        }
+
+        private readonly Dictionary<string, Session> _sessions = new Dictionary<string, Session>();
+
+        public TrackerStore(string seedPath)
+        {
+            var seed = JsonSerializer.Deserialize<Seed>(File.ReadAllText(seedPath), new JsonSerializerOptions(JsonSerializerDefaults.Web));
+            Companies = seed.Companies;
+            Users = seed.Users;
+        }
+
+        /// <summary>Every endpoint works under this lock.</summary>
+        public object Lock { get; } = new object();
+
+        public List<CompanyRecord> Companies { get; }
+        public List<UserRecord> Users { get; }
+
+        public UserRecord FindUser(string email)
+        {
+            return Users.FirstOrDefault(u => string.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public string OpenSession(Guid userId, Guid? companyId)
+        {
+            var token = Guid.NewGuid().ToString("N");
+            _sessions[token] = new Session(userId, companyId);
+            return token;
+        }
+
+        public Session FindSession(HttpRequest request)
+        {
+            var header = request.Headers.Authorization.ToString();
+            return header.StartsWith("Bearer ") && _sessions.TryGetValue(header.Substring(7), out var session) ? session : null;
+        }
+
+        public void CloseSession(HttpRequest request)
+        {
+            _sessions.Remove(request.Headers.Authorization.ToString().Replace("Bearer ", string.Empty));
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using System.Linq;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace CydaRel.Tracker.Tests
+{
+    /// <summary>The back-end stand-in with its seed, on a loopback port of its own, for one test class.</summary>
+    public class StandInServer : IDisposable
+    {
+        private readonly WebApplication _app;
+
+        public StandInServer()
+        {
+            _app = Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            _app.StartAsync().GetAwaiter().GetResult();
+            BaseAddress = _app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First() + "/";
+        }
+
+        public string BaseAddress { get; }
+
+        public TestConfigManager CreateConfigManager()
+        {
+            return new TestConfigManager { ServerBaseAddress = BaseAddress };
+        }
+
+        public void Dispose()
+        {
+            _app.StopAsync().GetAwaiter().GetResult();
+        }
+    }
+}
