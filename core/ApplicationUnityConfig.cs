@@ -8,6 +8,8 @@ using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.Constants;
 using CydaRel.Tracker.Core.ConfigComponent;
 using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
+using CydaRel.Tracker.Core.DatabaseComponent;
+using CydaRel.Tracker.Core.DatabaseComponent.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent;
@@ -50,6 +52,8 @@ namespace CydaRel.Tracker.Core
             container.RegisterSingleton<IApplicationController, ApplicationController>();
             container.RegisterSingleton<IDayActivitySummaryService, DayActivitySummaryService>();
             container.RegisterSingleton<IApplicationEventsService, ApplicationEventsService>();
+            container.RegisterSingleton<IDatabaseController, DatabaseController>();
+            container.RegisterSingleton<ITrackingService, TrackingService>();
             container.RegisterSingleton<ITaskTrackerService, TaskTrackerService>();
 
             #endregion

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.ApplicationComponent;
 using CydaRel.Tracker.Core.Common;
+using CydaRel.Tracker.Core.DatabaseComponent.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
@@ -22,8 +23,11 @@ namespace CydaRel.Tracker.Core.ActivityComponent
         private readonly IUserContextRegistryService _userContextRegistryService;
         private readonly IApplicationShutdownService _applicationShutdownService;
         private readonly ITrackerInteractiveViewModel _trackerInteractiveViewModel;
+        private readonly ITrackingRepresentationViewModel _trackingRepresentationViewModel;
+        private readonly ITrackingService _trackingService;
+        private readonly IDatabaseController _databaseController;
 
-        /// <summary>Several crash handlers may fire at once: one sync runs at a time.</summary>
+        /// <summary>Several crash handlers may fire at once: one save runs at a time.</summary>
         private readonly SemaphoreSlim _syncLock = new SemaphoreSlim(1, 1);
 
         public DayActivitySummaryService(ILoggingManager loggingManager,
@@ -31,8 +35,14 @@ namespace CydaRel.Tracker.Core.ActivityComponent
             IApplicationRegistryService applicationRegistryService,
             IUserContextRegistryService userContextRegistryService,
             IApplicationShutdownService applicationShutdownService,
-            ITrackerInteractiveViewModel trackerInteractiveViewModel)
+            ITrackerInteractiveViewModel trackerInteractiveViewModel,
+            ITrackingRepresentationViewModel trackingRepresentationViewModel,
+            ITrackingService trackingService,
+            IDatabaseController databaseController)
         {
+            _trackingRepresentationViewModel = trackingRepresentationViewModel;
+            _trackingService = trackingService;
+            _databaseController = databaseController;
             _loggingManager = loggingManager;
             _inMemoryDb = inMemoryDb;
             _applicationRegistryService = applicationRegistryService;
@@ -42,14 +52,19 @@ namespace CydaRel.Tracker.Core.ActivityComponent
         }
 
         /// <summary>
-        /// Saves what is pending because the application may be going away; never throws. When the
-        /// user is closing the application, it then ends it.
+        /// Syncs what is pending because the application may be going away; never throws. When the
+        /// user is closing the application, tracking stops first and the application then ends.
         /// </summary>
         public async Task CrashSync(string reason)
         {
             try
             {
                 _loggingManager.Info($"Crash sync: {reason}");
+                if (_inMemoryDb.IsExitInProgress)
+                {
+                    await _trackingService.StopAsync().ConfigureAwait(false);
+                }
+
                 await SavePendingAsync().ConfigureAwait(false);
                 _loggingManager.FlushLog();
                 if (_inMemoryDb.IsExitInProgress)
@@ -63,7 +78,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent
             }
         }
 
-        /// <summary>The user's own exit: remembered as chosen, what is pending saved, the application ended.</summary>
+        /// <summary>The user's own exit: remembered as chosen, tracking stopped, the day synced, the application ended.</summary>
         public async Task ExitSync(string reason)
         {
             try
@@ -71,6 +86,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                 _loggingManager.Info($"Exit sync: {reason}");
                 _inMemoryDb.IsExitInProgress = true;
                 _applicationRegistryService.SaveUserExitedByChoiceInTheRegistry(true);
+                await _trackingService.StopAsync().ConfigureAwait(false);
                 await SavePendingAsync().ConfigureAwait(false);
                 _loggingManager.FlushLog();
             }
@@ -82,9 +98,11 @@ namespace CydaRel.Tracker.Core.ActivityComponent
             _applicationShutdownService.ShutDown();
         }
 
+        /// <summary>Reloads the page that is showing.</summary>
         public Task RefreshViewsAsync()
         {
             _trackerInteractiveViewModel.RefreshVisibilities();
+            _trackingRepresentationViewModel.LoadPage(_trackerInteractiveViewModel.CurrentPage);
             return Task.CompletedTask;
         }
 
@@ -98,6 +116,8 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                 {
                     _userContextRegistryService.SaveUserContextToRegistry(userContext, null);
                 }
+
+                await _databaseController.ForceSync(true).ConfigureAwait(false);
             }
             finally
             {

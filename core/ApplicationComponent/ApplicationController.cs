@@ -1,5 +1,7 @@
 using System;
+using System.ComponentModel;
 using System.Threading.Tasks;
+using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.ActivityComponent.TrackingProcessors.Interfaces;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.Interfaces;
@@ -76,6 +78,7 @@ namespace CydaRel.Tracker.Core.ApplicationComponent
             Utilities.TryCatch("Starting the screen lock handler", () => _unityContainer.Resolve<IScreenLockHandler>().initialize());
             Utilities.TryCatch("Starting the user activity observer", () => _unityContainer.Resolve<IUserLastActiveOnTrackingObservable>().Initialize());
             Utilities.TryCatch("Starting the auto update", () => _unityContainer.Resolve<IAutoUpdateService>().Initialize());
+            Utilities.TryCatch("Starting the tracking engine", () => _unityContainer.Resolve<ITrackingService>().Initialize());
 
             #endregion
 
@@ -85,6 +88,19 @@ namespace CydaRel.Tracker.Core.ApplicationComponent
                 var trackerInteractiveControl = _unityContainer.Resolve<ITrackerInteractiveControl>();
                 trackerInteractiveControl.Initialize();
                 trackerInteractiveControl.BringToForeground();
+
+                // The status dot of the taskbar and tray icons follows the tracking.
+                ((INotifyPropertyChanged)_inMemoryDb).PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == nameof(IInMemoryDb.TrackingInProgress))
+                    {
+                        _taskWrapper.ExecuteFunctionInUiThread("Updating the status icons", () =>
+                        {
+                            trackerInteractiveControl.CydaRelStatusIcon();
+                            trackerInteractiveControl.TrayIconStatus();
+                        });
+                    }
+                };
             });
 
             _trackerInteractiveViewModel.ShowScreen(await StartScreenAsync().ConfigureAwait(false));

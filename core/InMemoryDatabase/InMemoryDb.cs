@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using CydaRel.Tracker.Core.ActivityComponent.Models;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
@@ -23,6 +24,7 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase
         private TimeBreakDetailsAppEntity _timeBreakDetailsAppEntity;
         private bool _isScreenLocked;
         private bool _trackingInProgress;
+        private bool _isPersonalMode;
 
         #endregion
 
@@ -35,6 +37,8 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase
         public TimeSummaryAppEntity TimeSummaryAppEntity { get => _timeSummaryAppEntity; set => SetProperty(ref _timeSummaryAppEntity, value); }
         public TimeBreakDetailsAppEntity TimeBreakDetailsAppEntity { get => _timeBreakDetailsAppEntity; set => SetProperty(ref _timeBreakDetailsAppEntity, value); }
         public List<DayActivitySummaryModel> DayActivitySummaryModels { get; } = new List<DayActivitySummaryModel>();
+        public List<TrackerEventModel> TrackerEvents { get; } = new List<TrackerEventModel>();
+        public bool IsPersonalMode { get => _isPersonalMode; set => SetProperty(ref _isPersonalMode, value); }
         public bool IsScreenLocked { get => _isScreenLocked; set => SetProperty(ref _isScreenLocked, value); }
         public bool IsSystemPowerOnAndUnlockedForFirstTime { get; set; }
         public bool TrackingInProgress { get => _trackingInProgress; set => SetProperty(ref _trackingInProgress, value); }
@@ -42,9 +46,17 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase
 
         #endregion
 
+        /// <summary>
+        /// Whether a shift of the work hours covers the moment (now when none is given), in local
+        /// time; a shift that ends before it starts runs past midnight into the next day.
+        /// </summary>
         public bool IsThereAnActiveShiftNow(ApplicationDateTimeEntity applicationDateTimeEntity)
         {
-            throw new NotImplementedException("issue 5");
+            var moment = applicationDateTimeEntity?.RunningDateTime.ToLocalTime() ?? DateTime.Now;
+            var yesterday = moment.AddDays(-1).DayOfWeek;
+            return TrackerConfigFromServer.WorkHours.Any(shift => shift.EndTime > shift.StartTime
+                ? shift.Day == moment.DayOfWeek && moment.TimeOfDay >= shift.StartTime && moment.TimeOfDay < shift.EndTime
+                : (shift.Day == moment.DayOfWeek && moment.TimeOfDay >= shift.StartTime) || (shift.Day == yesterday && moment.TimeOfDay < shift.EndTime));
         }
     }
 }

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
+using CydaRel.Tracker.Core.ActivityComponent.Models;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.ConfigManager;
 using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
@@ -10,6 +12,7 @@ using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Models;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace CydaRel.Tracker.Core.ServerComponent
 {
@@ -21,6 +24,11 @@ namespace CydaRel.Tracker.Core.ServerComponent
             public string Message { get; set; }
             public string Code { get; set; }
         }
+
+        private static readonly JsonSerializerSettings RequestSettings = new JsonSerializerSettings
+        {
+            ContractResolver = new CamelCasePropertyNamesContractResolver()
+        };
 
         private readonly HttpClient _httpClient;
         private readonly IInMemoryDb _inMemoryDb;
@@ -72,6 +80,20 @@ namespace CydaRel.Tracker.Core.ServerComponent
 
         #endregion
 
+        #region Activity
+
+        public Task SyncAsync(IList<DayActivitySummaryModel> records, IList<TrackerEventModel> trackerEvents)
+        {
+            return SendAsync<object>(HttpMethod.Post, "api/activity/sync", new { records, trackerEvents }, BearerToken());
+        }
+
+        public Task<List<ActivitySummaryResponseModel>> GetActivitySummaryAsync(DateTime timeSheetDate)
+        {
+            return SendAsync<List<ActivitySummaryResponseModel>>(HttpMethod.Get, $"api/activity/summary?date={timeSheetDate:yyyy-MM-dd}", null, BearerToken());
+        }
+
+        #endregion
+
         private string BearerToken()
         {
             return _inMemoryDb.UserContextAppEntity.BearerToken;
@@ -90,7 +112,7 @@ namespace CydaRel.Tracker.Core.ServerComponent
             {
                 if (body != null)
                 {
-                    request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+                    request.Content = new StringContent(JsonConvert.SerializeObject(body, RequestSettings), Encoding.UTF8, "application/json");
                 }
 
                 if (!string.IsNullOrWhiteSpace(bearerToken))

@@ -18,6 +18,7 @@ public partial class Program
 
         var app = builder.Build();
         AccountEndpoints.Map(app);
+        ActivityEndpoints.Map(app);
         return app;
     }
 }

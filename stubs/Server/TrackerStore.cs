@@ -56,6 +56,12 @@ namespace CydaRel.Tracker.ServerStub
         public List<CompanyRecord> Companies { get; }
         public List<UserRecord> Users { get; }
 
+        /// <summary>The synced spans of each user, by their id.</summary>
+        public Dictionary<Guid, Dictionary<Guid, JsonObject>> Records { get; } = new Dictionary<Guid, Dictionary<Guid, JsonObject>>();
+
+        /// <summary>The synced tracker events of each user.</summary>
+        public Dictionary<Guid, List<JsonObject>> TrackerEvents { get; } = new Dictionary<Guid, List<JsonObject>>();
+
         public UserRecord FindUser(string email)
         {
             return Users.FirstOrDefault(u => string.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase));

@@ -53,6 +53,8 @@ namespace CydaRel.Tracker.Tests
         public string GetDesktopMacAddress() => "001122334455";
         public void ShutDown() => Calls.Add(nameof(ShutDown));
 
+        public void RaiseUserActivity(DateTime utc) => UserActivityDetected?.Invoke(this, new UserActivityEventArgs { TrackedDateTime = utc });
+
         /// <summary>
         /// The program's container as WindowsUnityConfig builds it: the Core half, the Windows
         /// services that run here, and these fakes for the rest.

@@ -3,6 +3,7 @@ using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
+using CydaRel.Tracker.ServerStub;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace CydaRel.Tracker.Tests
@@ -13,13 +14,20 @@ namespace CydaRel.Tracker.Tests
         private readonly WebApplication _app;
 
         public StandInServer()
+            : this(0)
         {
-            _app = Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+        }
+
+        internal StandInServer(int port)
+        {
+            _app = Program.Build(new[] { "--urls", $"http://127.0.0.1:{port}", "--Logging:LogLevel:Default=Warning" });
             _app.StartAsync().GetAwaiter().GetResult();
             BaseAddress = _app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First() + "/";
         }
 
         public string BaseAddress { get; }
+
+        public TrackerStore Store => _app.Services.GetRequiredService<TrackerStore>();
 
         public TestConfigManager CreateConfigManager()
         {

@@ -4,6 +4,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent.Models
     {
         Working,
         Break,
-        Idle
+        Idle,
+        Personal
     }
 }

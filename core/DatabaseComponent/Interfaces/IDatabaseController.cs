@@ -6,5 +6,7 @@ namespace CydaRel.Tracker.Core.DatabaseComponent.Interfaces
     {
         /// <summary>Pushes what is not yet at the server; force sends even when nothing changed.</summary>
         Task ForceSync(bool force);
+
+        bool IsLastSyncFailed { get; }
     }
 }

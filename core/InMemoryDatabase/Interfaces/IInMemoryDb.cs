@@ -18,6 +18,12 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase.Interfaces
         TimeBreakDetailsAppEntity TimeBreakDetailsAppEntity { get; set; }
 
         List<DayActivitySummaryModel> DayActivitySummaryModels { get; }
+
+        /// <summary>The tracker events of this run, kept until synced.</summary>
+        List<TrackerEventModel> TrackerEvents { get; }
+
+        /// <summary>While on, the user's time is personal and not counted as work.</summary>
+        bool IsPersonalMode { get; set; }
         bool IsScreenLocked { get; set; }
         bool IsSystemPowerOnAndUnlockedForFirstTime { get; set; }
         bool TrackingInProgress { get; set; }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
+using CydaRel.Tracker.Core.ActivityComponent.Models;
 using CydaRel.Tracker.Core.ServerComponent.Models;
 
 namespace CydaRel.Tracker.Core.ServerComponent.Interfaces
@@ -21,5 +23,10 @@ namespace CydaRel.Tracker.Core.ServerComponent.Interfaces
         Task ResetPasswordAsync(string email, string newPassword);
         Task SaveEmployeeCodeAsync(string employeeCode);
         Task LogoutAsync();
+
+        /// <summary>Stores the records (by their id) and the events at the server.</summary>
+        Task SyncAsync(IList<DayActivitySummaryModel> records, IList<TrackerEventModel> trackerEvents);
+
+        Task<List<ActivitySummaryResponseModel>> GetActivitySummaryAsync(DateTime timeSheetDate);
     }
 }

@@ -1,7 +1,9 @@
 using System;
 using System.Threading.Tasks;
+using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.Interfaces;
+using CydaRel.Tracker.Core.DatabaseComponent.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent;
@@ -24,6 +26,8 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         private readonly ITaskWrapper _taskWrapper;
         private readonly ITrackerServerClient _trackerServerClient;
         private readonly IUserContextRegistryService _userContextRegistryService;
+        private readonly ITrackingService _trackingService;
+        private readonly IDatabaseController _databaseController;
 
         private TrackerScreenEnum? _currentScreen;
         private TrackerPageEnum _currentPage = TrackerPageEnum.Timer;
@@ -45,8 +49,12 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             ILoggingManager loggingManager,
             ITaskWrapper taskWrapper,
             ITrackerServerClient trackerServerClient,
-            IUserContextRegistryService userContextRegistryService)
+            IUserContextRegistryService userContextRegistryService,
+            ITrackingService trackingService,
+            IDatabaseController databaseController)
         {
+            _trackingService = trackingService;
+            _databaseController = databaseController;
             _inMemoryDb = inMemoryDb;
             _loggingManager = loggingManager;
             _taskWrapper = taskWrapper;
@@ -98,12 +106,16 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             RaisePropertyChanged(nameof(IsEmployeeCodeViewVisible));
             RaisePropertyChanged(nameof(IsTrackerViewVisible));
 
-            // The tracker always opens on its Home tab.
+            // The tracker always opens on its Home tab, and starts tracking if the user context
+            // says so.
             if (screen == TrackerScreenEnum.Tracker)
             {
                 SwitchViewHandler?.Invoke(this, EventArgs.Empty);
+                _trackingService.AutoStartAsync();
             }
         }
+
+        public TrackerPageEnum CurrentPage => _currentPage;
 
         public void ShowPage(TrackerPageEnum page)
         {
@@ -197,9 +209,14 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             _taskWrapper.ExecuteAsyncFunctionInNewThread(nameof(LogoutCommandHandler), LogoutAsync);
         }
 
-        /// <summary>Ends the session at the server, marks the saved context logged out and shows the login screen.</summary>
+        /// <summary>
+        /// Stops tracking and syncs the day, ends the session at the server, marks the saved
+        /// context logged out and shows the login screen.
+        /// </summary>
         public async Task LogoutAsync()
         {
+            await _trackingService.StopAsync().ConfigureAwait(false);
+            await _databaseController.ForceSync(true).ConfigureAwait(false);
             try
             {
                 await _trackerServerClient.LogoutAsync().ConfigureAwait(false);
@@ -217,17 +234,21 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         #endregion
 
-        #region Later issues
+        #region Personal mode
 
         public void SwitchIntoPersonalMode()
         {
-            throw new NotImplementedException("issue 5");
+            _trackingService.SwitchIntoPersonalModeAsync();
         }
 
         public void SwithIntoWorkingModeFromPersonalMode()
         {
-            throw new NotImplementedException("issue 5");
+            _trackingService.SwitchIntoWorkingModeAsync();
         }
+
+        #endregion
+
+        #region Later issues
 
         public void TryToTroubleShootSyncProblem()
         {

@@ -1,7 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Windows.Input;
+using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.Common;
+using CydaRel.Tracker.Core.Common.Interfaces;
+using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Core.ViewComponent.Models;
@@ -17,6 +22,10 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         #region Fields
 
         private readonly ITrackerInteractiveViewModel _trackerInteractiveViewModel;
+        private readonly ITrackingService _trackingService;
+        private readonly IInMemoryDb _inMemoryDb;
+        private readonly ITaskWrapper _taskWrapper;
+        private readonly Dictionary<TrackerPageEnum, IPageViewModel> _pages;
 
         private BreakReasonsModel _selecetdBreakReason;
         private bool _isOtherOptionSelected;
@@ -25,13 +34,46 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         private ObservableCollection<BreakQuestion> _currentBreakQuestions = new ObservableCollection<BreakQuestion>();
         private int _currentQuestionIndex;
         private bool _areBreakOptionsVisible;
-        private bool _areResumeOptionsVisible;
 
         #endregion
 
-        public TrackingRepresentationViewModel(ITrackerInteractiveViewModel trackerInteractiveViewModel)
+        public TrackingRepresentationViewModel(ITrackerInteractiveViewModel trackerInteractiveViewModel,
+            ITrackingService trackingService,
+            IInMemoryDb inMemoryDb,
+            ITaskWrapper taskWrapper,
+            IDayActivitySummaryViewModel dayActivitySummaryViewModel,
+            IAppSummaryViewModel appSummaryViewModel,
+            ITimeEventsViewModel timeEventsViewModel,
+            IWorkingHoursViewModel workingHoursViewModel,
+            IMyActivityViewModel myActivityViewModel)
         {
             _trackerInteractiveViewModel = trackerInteractiveViewModel;
+            _trackingService = trackingService;
+            _inMemoryDb = inMemoryDb;
+            _taskWrapper = taskWrapper;
+            _pages = new Dictionary<TrackerPageEnum, IPageViewModel>
+            {
+                [TrackerPageEnum.Summary] = dayActivitySummaryViewModel,
+                [TrackerPageEnum.AppSummary] = appSummaryViewModel,
+                [TrackerPageEnum.Events] = timeEventsViewModel,
+                [TrackerPageEnum.Settings] = workingHoursViewModel,
+                [TrackerPageEnum.Activity] = myActivityViewModel
+            };
+
+            Resume15Command = new RelayCommand(() => _trackingService.PauseAsync(TimeSpan.FromMinutes(15)));
+            Resume30Command = new RelayCommand(() => _trackingService.PauseAsync(TimeSpan.FromMinutes(30)));
+            LongBreakCommand = new RelayCommand(() => _trackingService.PauseAsync(null));
+            FinishCommand = new RelayCommand(() => _trackingService.FinishDayAsync());
+            ResumeCommand = new RelayCommand(() => _trackingService.StartTrackingAsync());
+
+            ((INotifyPropertyChanged)_inMemoryDb).PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(IInMemoryDb.TrackingInProgress))
+                {
+                    RaisePropertyChanged(nameof(IsTrackingInProgress));
+                    RaisePropertyChanged(nameof(AreResumeOptionsVisible));
+                }
+            };
         }
 
         public event EventHandler BreakOptionsResetHandler;
@@ -42,44 +84,63 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         public void LoadTimerDetails()
         {
-            _trackerInteractiveViewModel.ShowPage(TrackerPageEnum.Timer);
+            LoadPage(TrackerPageEnum.Timer);
         }
 
         public void LoadActivityDetails()
         {
-            _trackerInteractiveViewModel.ShowPage(TrackerPageEnum.Activity);
+            LoadPage(TrackerPageEnum.Activity);
         }
 
         public void LoadSummaryDetails()
         {
-            _trackerInteractiveViewModel.ShowPage(TrackerPageEnum.Summary);
+            LoadPage(TrackerPageEnum.Summary);
         }
 
         public void LoadAppSummaryDetails()
         {
-            _trackerInteractiveViewModel.ShowPage(TrackerPageEnum.AppSummary);
+            LoadPage(TrackerPageEnum.AppSummary);
         }
 
         public void LoadEventsDetails()
         {
-            _trackerInteractiveViewModel.ShowPage(TrackerPageEnum.Events);
+            LoadPage(TrackerPageEnum.Events);
         }
 
         public void LoadSettings()
         {
-            _trackerInteractiveViewModel.ShowPage(TrackerPageEnum.Settings);
+            LoadPage(TrackerPageEnum.Settings);
         }
 
         public void LoadMoreOptions()
         {
-            _trackerInteractiveViewModel.ShowPage(TrackerPageEnum.MoreOptions);
+            LoadPage(TrackerPageEnum.MoreOptions);
+        }
+
+        /// <summary>Shows the page and loads its data.</summary>
+        public void LoadPage(TrackerPageEnum page)
+        {
+            _trackerInteractiveViewModel.ShowPage(page);
+            if (_pages.TryGetValue(page, out var pageViewModel))
+            {
+                _taskWrapper.ExecuteAsyncFunctionInNewThread("Loading the " + page + " page", pageViewModel.LoadAsync);
+            }
         }
 
         #endregion
 
         #region Pause, resume and break options
 
-        public bool AreResumeOptionsVisible { get => _areResumeOptionsVisible; set => SetProperty(ref _areResumeOptionsVisible, value); }
+        public ICommand Resume15Command { get; }
+        public ICommand Resume30Command { get; }
+        public ICommand LongBreakCommand { get; }
+        public ICommand FinishCommand { get; }
+        public ICommand ResumeCommand { get; }
+
+        public bool IsTrackingInProgress => _inMemoryDb.TrackingInProgress;
+
+        /// <summary>While not working, the day can be resumed (or started).</summary>
+        public bool AreResumeOptionsVisible => !_inMemoryDb.TrackingInProgress;
         public bool AreBreakOptionsVisible { get => _areBreakOptionsVisible; set => SetProperty(ref _areBreakOptionsVisible, value); }
         public ObservableCollection<BreakReasonsModel> BreakReasonsCollection { get; } = new ObservableCollection<BreakReasonsModel>();
         public BreakReasonsModel SelecetdBreakReason { get => _selecetdBreakReason; set => SetProperty(ref _selecetdBreakReason, value); }

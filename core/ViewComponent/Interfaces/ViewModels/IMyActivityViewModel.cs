@@ -1,6 +1,6 @@
 namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels
 {
-    public interface IMyActivityViewModel
+    public interface IMyActivityViewModel : IPageViewModel
     {
     }
 }

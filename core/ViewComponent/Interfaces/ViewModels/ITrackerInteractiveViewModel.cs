@@ -18,6 +18,8 @@ namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels
         bool IsSyncMessagePopupOpened { get; set; }
         bool IsNotStartedAlertMessagePopUpOpend { get; set; }
 
+        TrackerPageEnum CurrentPage { get; }
+
         void ShowScreen(TrackerScreenEnum screen);
         void ShowPage(TrackerPageEnum page);
         void RefreshVisibilities();

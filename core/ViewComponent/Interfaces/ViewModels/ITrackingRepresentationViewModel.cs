@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
+using CydaRel.Tracker.Core.ViewComponent.Models;
 
 namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels
 {
@@ -32,5 +33,8 @@ namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels
         void LoadEventsDetails();
         void LoadSettings();
         void LoadMoreOptions();
+
+        /// <summary>Shows the page and loads its data.</summary>
+        void LoadPage(TrackerPageEnum page);
     }
 }

@@ -1,0 +1,68 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using CydaRel.Tracker.Core.Common;
+using CydaRel.Tracker.Core.DatabaseComponent.Interfaces;
+using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.ServerComponent.Interfaces;
+
+namespace CydaRel.Tracker.Core.DatabaseComponent
+{
+    /// <summary>
+    /// Sends the records and events not yet at the server. What fails to go stays unsynced and
+    /// goes with the next sync.
+    /// </summary>
+    public class DatabaseController : IDatabaseController
+    {
+        private readonly IInMemoryDb _inMemoryDb;
+        private readonly ITrackerServerClient _trackerServerClient;
+        private readonly ILoggingManager _loggingManager;
+        private readonly SemaphoreSlim _syncLock = new SemaphoreSlim(1, 1);
+
+        public DatabaseController(IInMemoryDb inMemoryDb, ITrackerServerClient trackerServerClient, ILoggingManager loggingManager)
+        {
+            _inMemoryDb = inMemoryDb;
+            _trackerServerClient = trackerServerClient;
+            _loggingManager = loggingManager;
+        }
+
+        /// <summary>True when the last sync could not reach or was refused by the server.</summary>
+        public bool IsLastSyncFailed { get; private set; }
+
+        public async Task ForceSync(bool force)
+        {
+            await _syncLock.WaitAsync().ConfigureAwait(false);
+            try
+            {
+                var records = _inMemoryDb.DayActivitySummaryModels.Where(r => !r.IsSynced).ToList();
+                var trackerEvents = _inMemoryDb.TrackerEvents.Where(e => !e.IsSynced).ToList();
+                if (!force && records.Count == 0 && trackerEvents.Count == 0)
+                {
+                    return;
+                }
+
+                if (!_inMemoryDb.UserContextAppEntity.UserId.HasValue)
+                {
+                    _loggingManager.Info("No user is logged in: nothing is synced.");
+                    return;
+                }
+
+                _loggingManager.Info($"Syncing {records.Count} records and {trackerEvents.Count} events.");
+                await _trackerServerClient.SyncAsync(records, trackerEvents).ConfigureAwait(false);
+                records.ForEach(r => r.IsSynced = true);
+                trackerEvents.ForEach(e => e.IsSynced = true);
+                IsLastSyncFailed = false;
+            }
+            catch (Exception exception)
+            {
+                IsLastSyncFailed = true;
+                _loggingManager.Error(exception, nameof(ForceSync), nameof(DatabaseController));
+            }
+            finally
+            {
+                _syncLock.Release();
+            }
+        }
+    }
+}
