@@ -54,6 +54,7 @@ namespace CydaRel.Tracker.Core
             container.RegisterSingleton<IApplicationEventsService, ApplicationEventsService>();
             container.RegisterSingleton<IDatabaseController, DatabaseController>();
             container.RegisterSingleton<ITrackingService, TrackingService>();
+            container.RegisterSingleton<IActivityMonitorService, ActivityMonitorService>();
             container.RegisterSingleton<ITaskTrackerService, TaskTrackerService>();
 
             #endregion
@@ -76,6 +77,7 @@ namespace CydaRel.Tracker.Core
             container.RegisterSingleton<IUserNotificationViewModel, UserNotificationViewModel>();
             container.RegisterSingleton<IPlayStoreViewModel, PlayStoreViewModel>();
             container.RegisterSingleton<ICydaRelSyncViewModel, CydaRelSyncViewModel>();
+            container.RegisterSingleton<IWorkTimeMatrixActionViewModel, WorkTimeMatrixActionViewModel>();
 
             #endregion
         }

@@ -79,6 +79,7 @@ namespace CydaRel.Tracker.Core.ApplicationComponent
             Utilities.TryCatch("Starting the user activity observer", () => _unityContainer.Resolve<IUserLastActiveOnTrackingObservable>().Initialize());
             Utilities.TryCatch("Starting the auto update", () => _unityContainer.Resolve<IAutoUpdateService>().Initialize());
             Utilities.TryCatch("Starting the tracking engine", () => _unityContainer.Resolve<ITrackingService>().Initialize());
+            Utilities.TryCatch("Starting the activity monitor", () => _unityContainer.Resolve<IActivityMonitorService>().Initialize());
 
             #endregion
 

@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CydaRel.Tracker.Core;
+using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
+using CydaRel.Tracker.Core.ActivityComponent.Models;
 using CydaRel.Tracker.Core.ActivityComponent.TrackingProcessors.Interfaces;
 using CydaRel.Tracker.Core.ApplicationComponent;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.ConfigManager;
+using CydaRel.Tracker.Core.Common.Enums;
 using CydaRel.Tracker.Core.Common.Interfaces;
 using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
@@ -19,8 +22,10 @@ namespace CydaRel.Tracker.Tests
     /// updater): runs UI work inline and records what was asked of it.
     /// </summary>
     public class FakeWindowsServices : ITaskWrapper, ITrackerInteractiveControl, IScreenLockHandler,
-        IUserLastActiveOnTrackingObservable, IAutoUpdateService, IDeviceDetailsService, IApplicationShutdownService
+        IUserLastActiveOnTrackingObservable, IAutoUpdateService, IDeviceDetailsService, IApplicationShutdownService, IPowerActionService
     {
+        public bool IsSoleSession { get; set; } = true;
+
         public List<string> Calls { get; } = new List<string>();
 
         public event EventHandler<UserActivityEventArgs> UserActivityDetected;
@@ -53,6 +58,15 @@ namespace CydaRel.Tracker.Tests
         public string GetDesktopMacAddress() => "001122334455";
         public void ShutDown() => Calls.Add(nameof(ShutDown));
 
+        public PowerActionResult TryPerform(InactivityPowerActionEnum action)
+        {
+            Calls.Add("TryPerform " + action);
+            return PowerActionResult.Failed(InactivityPowerActionFailureEnum.PrivilegeUnavailable, 1300);
+        }
+
+        public void PulseCountdownKeepAlive() => Calls.Add(nameof(PulseCountdownKeepAlive));
+        public bool IsSoleActiveConsoleSession() => IsSoleSession;
+
         public void RaiseUserActivity(DateTime utc) => UserActivityDetected?.Invoke(this, new UserActivityEventArgs { TrackedDateTime = utc });
 
         /// <summary>
@@ -75,6 +89,7 @@ namespace CydaRel.Tracker.Tests
             container.RegisterInstance<IAutoUpdateService>(fake);
             container.RegisterInstance<IDeviceDetailsService>(fake);
             container.RegisterInstance<IApplicationShutdownService>(fake);
+            container.RegisterInstance<IPowerActionService>(fake);
             return container;
         }
     }

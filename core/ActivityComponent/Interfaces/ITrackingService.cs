@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
+using CydaRel.Tracker.Core.ActivityComponent.Models;
+using CydaRel.Tracker.Core.ConfigComponent.Models;
 
 namespace CydaRel.Tracker.Core.ActivityComponent.Interfaces
 {
@@ -9,6 +12,9 @@ namespace CydaRel.Tracker.Core.ActivityComponent.Interfaces
     /// </summary>
     public interface ITrackingService
     {
+        /// <summary>Raised when the day starts after, or finishes before, the shift of the work hours.</summary>
+        event EventHandler<RuleCategoryEnum> WorkMatrixRuleBroken;
+
         /// <summary>Follows the user's activity and the screen lock, and starts the clock for planned resumes and syncs.</summary>
         void Initialize();
 
@@ -18,8 +24,11 @@ namespace CydaRel.Tracker.Core.ActivityComponent.Interfaces
         /// <summary>Starts or resumes work.</summary>
         Task StartTrackingAsync();
 
-        /// <summary>Pauses work for a break; with a planned length, work resumes by itself after it.</summary>
-        Task PauseAsync(TimeSpan? plannedResumeAfter);
+        /// <summary>
+        /// Pauses work for a break, for the reason given if any; with a planned length, work
+        /// resumes by itself after it.
+        /// </summary>
+        Task PauseAsync(TimeSpan? plannedResumeAfter, BreakReasonsModel breakReason = null, string userComments = null);
 
         Task FinishDayAsync();
         Task SwitchIntoPersonalModeAsync();
@@ -27,5 +36,17 @@ namespace CydaRel.Tracker.Core.ActivityComponent.Interfaces
 
         /// <summary>Closes the open span and stops, as on exit or log out.</summary>
         Task StopAsync();
+
+        /// <summary>
+        /// The user went idle at the given moment: work ends there and an idle span opens. Returns
+        /// the idle span, or null when no work was being counted.
+        /// </summary>
+        Task<DayActivitySummaryModel> BeginIdleAsync(DateTime idleStartUtc);
+
+        /// <summary>The user is back: the open idle span ends and work resumes from that moment.</summary>
+        Task EndIdleAsync(DateTime returnUtc);
+
+        /// <summary>Puts the pieces in the span's place, the first under the span's own id.</summary>
+        Task ReplaceSpanAsync(DayActivitySummaryModel span, IList<DayActivitySummaryModel> pieces);
     }
 }

@@ -4,7 +4,6 @@ namespace CydaRel.Tracker.Core.ActivityComponent.Models
     public enum RuleCategoryEnum
     {
         LateStart,
-        EarlyFinish,
-        ExtraHours
+        EarlyFinish
     }
 }

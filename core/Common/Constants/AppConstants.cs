@@ -10,6 +10,9 @@ namespace CydaRel.Tracker.Core.Common.Constants
         /// </summary>
         public const string SilentInstallerFileName = "svcvtt";
 
+        /// <summary>The break reminder's choices, in minutes of continuous work; 0 is off.</summary>
+        public static readonly int[] BreakReminderIntervalsInMin = { 0, 30, 60, 90, 120 };
+
         public static class TimerConstants
         {
             /// <summary>Pause between two automatic update checks.</summary>

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using CydaRel.Tracker.Core.ActivityComponent.Models;
 
 namespace CydaRel.Tracker.Core.ConfigComponent.Models
 {
@@ -15,5 +17,11 @@ namespace CydaRel.Tracker.Core.ConfigComponent.Models
 
         public bool CanMarkIdleAsWorking { get; set; }
         public List<BreakReasonsModel> BreakOptions { get; set; } = new List<BreakReasonsModel>();
+
+        /// <summary>The break reason that takes the user's own text.</summary>
+        public Guid OthersBreakReasonId { get; set; }
+
+        /// <summary>The reasons a user may give for breaking a work-time rule.</summary>
+        public List<WorkMatrixViolationReasons> WorkMatrixViolationReasons { get; set; } = new List<WorkMatrixViolationReasons>();
     }
 }

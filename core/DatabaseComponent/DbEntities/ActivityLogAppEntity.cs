@@ -9,5 +9,11 @@ namespace CydaRel.Tracker.Core.DatabaseComponent.DbEntities
         public DateTime ApplicationEndTime { get; set; }
         public string UserComments { get; set; }
         public Guid? BreakReasonId { get; set; }
+
+        /// <summary>The span in local time, and its comment.</summary>
+        public override string ToString()
+        {
+            return $"{ApplicationStartTime.ToLocalTime():HH:mm} - {ApplicationEndTime.ToLocalTime():HH:mm} {UserComments}";
+        }
     }
 }

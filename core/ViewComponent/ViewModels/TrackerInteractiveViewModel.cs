@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.Common;
+using CydaRel.Tracker.Core.Common.Constants;
 using CydaRel.Tracker.Core.Common.Interfaces;
 using CydaRel.Tracker.Core.DatabaseComponent.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
@@ -178,6 +181,32 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             catch (Exception exception)
             {
                 _loggingManager.Error(exception, nameof(ReconnectAsync), nameof(TrackerInteractiveViewModel));
+            }
+        }
+
+        #endregion
+
+        #region Break reminder
+
+        public IReadOnlyList<string> BreakReminderOptions { get; } = AppConstants.BreakReminderIntervalsInMin
+            .Select(minutes => minutes == 0 ? "No break reminder" : $"Remind me after {minutes} minutes of work")
+            .ToList();
+
+        /// <summary>The chosen break reminder, kept in the user context.</summary>
+        public int BreakReminderSelectedIndex
+        {
+            get => _inMemoryDb.UserContextAppEntity.BreakReminderSelectedIndex ?? 0;
+            set
+            {
+                var userContext = _inMemoryDb.UserContextAppEntity;
+                if (value < 0 || userContext.BreakReminderSelectedIndex == value)
+                {
+                    return;
+                }
+
+                userContext.BreakReminderSelectedIndex = value;
+                _userContextRegistryService.SaveUserContextToRegistry(userContext, nameof(userContext.BreakReminderSelectedIndex));
+                RaisePropertyChanged();
             }
         }
 

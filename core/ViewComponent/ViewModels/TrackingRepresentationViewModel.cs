@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Input;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.Common;
@@ -62,7 +63,8 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
             Resume15Command = new RelayCommand(() => _trackingService.PauseAsync(TimeSpan.FromMinutes(15)));
             Resume30Command = new RelayCommand(() => _trackingService.PauseAsync(TimeSpan.FromMinutes(30)));
-            LongBreakCommand = new RelayCommand(() => _trackingService.PauseAsync(null));
+            LongBreakCommand = new RelayCommand(LongBreak);
+            StartBreakCommand = new RelayCommand(StartBreak);
             FinishCommand = new RelayCommand(() => _trackingService.FinishDayAsync());
             ResumeCommand = new RelayCommand(() => _trackingService.StartTrackingAsync());
 
@@ -136,6 +138,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         public ICommand LongBreakCommand { get; }
         public ICommand FinishCommand { get; }
         public ICommand ResumeCommand { get; }
+        public ICommand StartBreakCommand { get; }
 
         public bool IsTrackingInProgress => _inMemoryDb.TrackingInProgress;
 
@@ -145,7 +148,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         public ObservableCollection<BreakReasonsModel> BreakReasonsCollection { get; } = new ObservableCollection<BreakReasonsModel>();
         public BreakReasonsModel SelecetdBreakReason { get => _selecetdBreakReason; set => SetProperty(ref _selecetdBreakReason, value); }
         public List<BreakOptionResponseModel> LocalBreakOptionResponseModel { get; } = new List<BreakOptionResponseModel>();
-        public Guid OthersBreakReasonId { get; private set; }
+        public Guid OthersBreakReasonId => _inMemoryDb.TrackerConfigFromServer.OthersBreakReasonId;
         public bool IsOtherOptionSelected { get => _isOtherOptionSelected; set => SetProperty(ref _isOtherOptionSelected, value); }
         public string BreakOptionValidationMessage { get => _breakOptionValidationMessage; set => SetProperty(ref _breakOptionValidationMessage, value); }
         public string UserTypedReason { get => _userTypedReason; set => SetProperty(ref _userTypedReason, value); }
@@ -154,17 +157,80 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         public void LoadBreakReasons()
         {
-            throw new NotImplementedException("issue 6");
+            ApplySearchForBreakOptions(null);
         }
 
+        /// <summary>Offers the company's break reasons whose name holds the text; empty text offers them all.</summary>
         public void ApplySearchForBreakOptions(string searchText)
         {
-            throw new NotImplementedException("issue 6");
+            var breakOptions = _inMemoryDb.TrackerConfigFromServer.BreakOptions
+                .Where(b => string.IsNullOrEmpty(searchText) || b.BreakReason.IndexOf(searchText, StringComparison.OrdinalIgnoreCase) >= 0)
+                .ToList();
+            _taskWrapper.ExecuteFunctionInUiThread(nameof(ApplySearchForBreakOptions), () =>
+            {
+                BreakReasonsCollection.Clear();
+                breakOptions.ForEach(BreakReasonsCollection.Add);
+            });
         }
 
+        /// <summary>A long break is taken for a reason where the company asks for one; else at once.</summary>
+        private void LongBreak()
+        {
+            if (!_inMemoryDb.TrackerConfigFromServer.InteractiveModeSettings.AbilityToSelectBreakReasons)
+            {
+                _trackingService.PauseAsync(null);
+                return;
+            }
+
+            LoadBreakReasons();
+            AreBreakOptionsVisible = true;
+            BreakOptionsEnableHandler?.Invoke(this, EventArgs.Empty);
+            BreakOptionsResetHandler?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>Starts the break for the chosen reason, once its text and questions are given.</summary>
+        private void StartBreak()
+        {
+            BreakOptionValidationMessage = null;
+            var description = IsOtherOptionSelected ? ValidateBreakDescription(UserTypedReason) : null;
+            if (SelecetdBreakReason == null)
+            {
+                BreakOptionValidationMessage = "Please choose a reason.";
+            }
+            else if (description?.IsValid == false)
+            {
+                BreakOptionValidationMessage = description.Message;
+            }
+            else if (CurrentBreakQuestions.Any(q => q.IsRequired && string.IsNullOrWhiteSpace(q.Answer)))
+            {
+                BreakOptionValidationMessage = "Please answer the reason's questions.";
+            }
+
+            if (BreakOptionValidationMessage != null)
+            {
+                return;
+            }
+
+            LocalBreakOptionResponseModel.Clear();
+            LocalBreakOptionResponseModel.AddRange(CurrentBreakQuestions.Select(q => new BreakOptionResponseModel { Question = q.Question, Answer = q.Answer }));
+            _trackingService.PauseAsync(null, SelecetdBreakReason, UserTypedReason);
+            AreBreakOptionsVisible = false;
+            BreakOptionsResetHandler?.Invoke(this, EventArgs.Empty);
+            SwitchToHomeViewEventHandler?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>A description the user types for a break or a task: 3 to 500 characters, not only blanks.</summary>
         public static BreakDescriptionValidationResult ValidateBreakDescription(string description)
         {
-            throw new NotImplementedException("issue 6");
+            var length = description?.Trim().Length ?? 0;
+            if (length < 3)
+            {
+                return new BreakDescriptionValidationResult { IsValid = false, Message = "Please describe it in at least 3 characters." };
+            }
+
+            return length > 500
+                ? new BreakDescriptionValidationResult { IsValid = false, Message = "Please keep the description under 500 characters." }
+                : new BreakDescriptionValidationResult { IsValid = true };
         }
 
         #endregion

@@ -113,7 +113,7 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
                 // A null selection exits early, leaving the earlier SelectedBreakReason in the
                 // view model. This happens when typing in the editable box clears the selection.
                 if (
-                    BreakReason.SelectedItem is not
+                    ((ComboBox)sender).SelectedItem is not
                         BreakReasonsModel selectedBreakReason) return;
                 // A copy is stored, so later edits to SelectedBreakReason never alter the item
                 // inside the bound collection.

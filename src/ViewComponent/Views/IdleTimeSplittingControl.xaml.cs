@@ -397,9 +397,9 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
 
         private void IdleSplit_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // A direct cast: any selected row must be an ActivityLogAppEntity. A null selection
-            // passes through and loads nothing.
-            var dataGrid = (ActivityLogAppEntity)this.IdleSplitsDataGrid.SelectedItem;
+            // Any other selected item (such as the grid's new-item row) gives null, like no
+            // selection, and loads nothing.
+            var dataGrid = this.IdleSplitsDataGrid.SelectedItem as ActivityLogAppEntity;
             this.InitilaizeSplitTimings(dataGrid);
         }
 
@@ -429,22 +429,25 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
                     this.BreakReason.SelectedItem = firstReasonOrNull;
                     this.SearchTextBox.Text = firstReasonOrNull?.BreakReason;
                     this._idleTimeConfirmationViewModel.SetFromAndToTimesComboItems(this._actualIdleStartTime, this._actualIdleEndTime);
-                    // The entry's saved comments override the cleared description. If they are
-                    // null, the box stays empty.
-                    this._idleTimeConfirmationViewModel.WorkDescription = logEntity.UserComments;
-                    if (this._idleTimeConfirmationViewModel.WorkDescription != null)
-                    {
-                        this.CompleteWorkingTimeDescription.Text = this._idleTimeConfirmationViewModel.WorkDescription;
-                    }
 
                     // The entry's saved reason takes precedence over the default first reason. If
-                    // the server config has no matching id, Find returns null and the combo keeps
-                    // the default.
-                    this._idleTimeConfirmationViewModel.SelectedBreakReason = this._inMemoryDb.TrackerConfigFromServer.BreakOptions.Find(x => x.Id == logEntity.BreakReasonId);
-                    if (this._idleTimeConfirmationViewModel.SelectedBreakReason != null)
+                    // the server config has no matching id, the combo and the view model keep the
+                    // default.
+                    var savedBreakReason = this._inMemoryDb.TrackerConfigFromServer.BreakOptions.Find(x => x.Id == logEntity.BreakReasonId);
+                    if (savedBreakReason != null)
                     {
-                        this.BreakReason.SelectedItem = this._idleTimeConfirmationViewModel.SelectedBreakReason;
-                        this.SearchTextBox.Text = this._idleTimeConfirmationViewModel.SelectedBreakReason.BreakReason;
+                        this._idleTimeConfirmationViewModel.SelectedBreakReason = savedBreakReason;
+                        this.BreakReason.SelectedItem = savedBreakReason;
+                        this.SearchTextBox.Text = savedBreakReason.BreakReason;
+                    }
+
+                    // The entry's saved comments, applied after the reason so that its preset
+                    // description does not overwrite them, replace the description. If they are
+                    // null, the box stays as the reason left it.
+                    if (logEntity.UserComments != null)
+                    {
+                        this._idleTimeConfirmationViewModel.WorkDescription = logEntity.UserComments;
+                        this.CompleteWorkingTimeDescription.Text = logEntity.UserComments;
                     }
 
                     this.SearchTextBox.Visibility = Visibility.Visible;

@@ -132,8 +132,8 @@ namespace CydaRel.Tracker.Tests.Tracking
         {
             LogInAndStart(_server.BaseAddress);
             _clock.Advance(30);
-            Tracking.LongBreakCommand.Execute(null);
-            _clock.Advance(15);
+            Tracking.Resume15Command.Execute(null);
+            _clock.Advance(10);
             Tracking.ResumeCommand.Execute(null);
             _clock.Advance(45);
 
@@ -186,9 +186,9 @@ namespace CydaRel.Tracker.Tests.Tracking
             LogIn();
 
             clock.Advance(110);
-            Tracking.LongBreakCommand.Execute(null);
-            clock.Advance(30);
-            Tracking.ResumeCommand.Execute(null);
+            Tracking.Resume30Command.Execute(null);
+            clock.Advance(31);
+            Engine.Tick().Wait();
 
             var breakSpan = Spans(TrackerStatusEnum.Break).Single();
             Assert.Equal(TimeSpan.FromMinutes(30).TotalMilliseconds, breakSpan.TimeInMilliseconds);

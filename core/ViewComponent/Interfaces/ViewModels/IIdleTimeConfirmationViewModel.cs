@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using CydaRel.Tracker.Core.ActivityComponent.Models;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
 using CydaRel.Tracker.Core.DatabaseComponent.Models;
 using CydaRel.Tracker.Core.ViewComponent.ViewModels;
@@ -35,6 +36,9 @@ namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels
         bool DisableSplitAddAndPrimarySubmitDisabled { get; set; }
         string EditedIdleStart { get; set; }
         string EditedIdleEnd { get; set; }
+
+        /// <summary>Shows the prompt for the idle span that has just opened.</summary>
+        void ShowIdlePrompt(DayActivitySummaryModel idleSpan);
 
         void LoadBreakReasons();
         void ApplySearchForBreakOptions(string searchText);

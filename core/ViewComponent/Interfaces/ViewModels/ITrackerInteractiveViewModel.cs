@@ -9,9 +9,9 @@ namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels
         event EventHandler SwitchViewHandler;
 
         bool IsLoginViewVisible { get; }
-        bool IsWindowShouldBeDisplayedOnTop { get; }
-        bool IsIdleFullConfirmationVisible { get; }
-        bool IsHalfIdleTimeVisible { get; }
+        bool IsWindowShouldBeDisplayedOnTop { get; set; }
+        bool IsIdleFullConfirmationVisible { get; set; }
+        bool IsHalfIdleTimeVisible { get; set; }
         bool IsInternetAlertVisible { get; set; }
         bool IsPlayStorePopupVisible { get; set; }
         bool IsAppStorePopupVisible { get; set; }

@@ -61,8 +61,10 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views.TaskTracker.Overlays
 
                 if (BreakReason != null && BreakReason.Items.Count > 0)
                 {
-                    // Selecting index 0 raises SelectionChanged, which builds a fresh selected
-                    // copy and question list for the first reason.
+                    // Clearing first makes selecting index 0 raise SelectionChanged even when it
+                    // was already selected; that builds a fresh selected copy and question list
+                    // for the first reason.
+                    BreakReason.SelectedIndex = -1;
                     BreakReason.SelectedIndex = 0;
                 }
             }
