@@ -13,12 +13,14 @@ using CydaRel.Tracker.Core.DatabaseComponent.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent;
+using CydaRel.Tracker.Core.ServerComponent.Ett;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Services;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Core.ViewComponent.Services;
 using CydaRel.Tracker.Core.ViewComponent.ViewModels;
+using CydaRel.Tracker.Core.ViewComponent.ViewModels.TaskTracker;
 using Unity;
 
 namespace CydaRel.Tracker.Core
@@ -56,6 +58,10 @@ namespace CydaRel.Tracker.Core
             container.RegisterSingleton<ITrackingService, TrackingService>();
             container.RegisterSingleton<IActivityMonitorService, ActivityMonitorService>();
             container.RegisterSingleton<ITaskTrackerService, TaskTrackerService>();
+            container.RegisterSingleton<ITaskTrackerIdleCoordinator, TaskTrackerIdleCoordinator>();
+            container.RegisterSingleton<IEttTimerHubClient, EttTimerHubClient>();
+            container.RegisterSingleton<IMultiDesktopConflictUiState, MultiDesktopConflictUiState>();
+            container.RegisterSingleton<IHybridWorkService, HybridWorkService>();
 
             #endregion
 
@@ -78,6 +84,12 @@ namespace CydaRel.Tracker.Core
             container.RegisterSingleton<IPlayStoreViewModel, PlayStoreViewModel>();
             container.RegisterSingleton<ICydaRelSyncViewModel, CydaRelSyncViewModel>();
             container.RegisterSingleton<IWorkTimeMatrixActionViewModel, WorkTimeMatrixActionViewModel>();
+            container.RegisterSingleton<IUserBreaksViewModel, UserBreaksViewModel>();
+            container.RegisterSingleton<IWelcomeControlViewModel, WelcomeControlViewModel>();
+            container.RegisterSingleton<HybridWorkViewModel>();
+            container.RegisterFactory<IHybridWorkViewModel>(c => c.Resolve<HybridWorkViewModel>());
+            container.RegisterSingleton<ITaskTrackerViewModel, TaskTrackerViewModel>();
+            container.RegisterSingleton<ITaskTrackerSideMenuViewModel, TaskTrackerSideMenuViewModel>();
 
             #endregion
         }

@@ -5,6 +5,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using CydaRel.Tracker.Core.ActivityComponent.Models;
+using CydaRel.Tracker.Core.ActivityComponent.TaskTracker.Models;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.ConfigManager;
 using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
@@ -90,6 +91,40 @@ namespace CydaRel.Tracker.Core.ServerComponent
         public Task<List<ActivitySummaryResponseModel>> GetActivitySummaryAsync(DateTime timeSheetDate)
         {
             return SendAsync<List<ActivitySummaryResponseModel>>(HttpMethod.Get, $"api/activity/summary?date={timeSheetDate:yyyy-MM-dd}", null, BearerToken());
+        }
+
+        #endregion
+
+        #region Task Tracker
+
+        public Task<List<TaskItemAppEntity>> GetTasksAsync()
+        {
+            return SendAsync<List<TaskItemAppEntity>>(HttpMethod.Get, "api/tasks", null, BearerToken());
+        }
+
+        public Task<TaskCatalogResponseModel> GetTaskCatalogAsync()
+        {
+            return SendAsync<TaskCatalogResponseModel>(HttpMethod.Get, "api/tasks/catalog", null, BearerToken());
+        }
+
+        public Task<TaskItemAppEntity> CreateTaskAsync(string name, string projectId, string activityId)
+        {
+            return SendAsync<TaskItemAppEntity>(HttpMethod.Post, "api/tasks", new { name, projectId, activityId }, BearerToken());
+        }
+
+        public async Task<string> GetHybridWorkModeAsync()
+        {
+            return (await SendAsync<HybridWorkModel>(HttpMethod.Get, "api/hybrid-work", null, BearerToken()).ConfigureAwait(false)).Mode;
+        }
+
+        public Task SaveHybridWorkModeAsync(string mode)
+        {
+            return SendAsync<object>(HttpMethod.Post, "api/hybrid-work", new { mode }, BearerToken());
+        }
+
+        private class HybridWorkModel
+        {
+            public string Mode { get; set; }
         }
 
         #endregion

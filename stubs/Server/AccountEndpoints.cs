@@ -78,6 +78,7 @@ namespace CydaRel.Tracker.ServerStub
                         trackerBasePath = baseUrl,
                         signalRBasePath = baseUrl + "hubs/timer",
                         ettBasePath = baseUrl,
+                        ettAgentSharedKey = company.EttAgentSharedKey,
                         idleTimeAlertInMin = company.IdleTimeAlertInMin,
                         isAutoStartTracker = company.IsAutoStartTracker,
                         windowsInteractiveAutoUpdatePath = baseUrl + "releases/interactive",

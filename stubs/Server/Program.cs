@@ -15,10 +15,13 @@ public partial class Program
     {
         var builder = WebApplication.CreateBuilder(args);
         builder.Services.AddSingleton(new TrackerStore(Path.Combine(AppContext.BaseDirectory, "seed.json")));
+        builder.Services.AddSignalR();
 
         var app = builder.Build();
         AccountEndpoints.Map(app);
         ActivityEndpoints.Map(app);
+        TaskEndpoints.Map(app);
+        app.MapHub<TimerHub>("/hubs/timer");
         return app;
     }
 }

@@ -13,7 +13,22 @@ namespace CydaRel.Tracker.ServerStub
         public int? IdleTimeAlertInMin { get; set; }
         public bool IsAutoStartTracker { get; set; }
         public JsonObject TrackerConfig { get; set; }
+
+        /// <summary>The key the company's agents show the timer hub.</summary>
+        public string EttAgentSharedKey { get; set; }
     }
+
+    public class TaskRecord
+    {
+        public string Id { get; set; }
+        public Guid UserId { get; set; }
+        public string Name { get; set; }
+        public string ProjectId { get; set; }
+        public string ActivityId { get; set; }
+    }
+
+    /// <summary>The desktop that runs a user's timer: its hub connection and name.</summary>
+    public record TimerOwner(string ConnectionId, string DeviceName);
 
     public class MembershipRecord
     {
@@ -59,6 +74,13 @@ namespace CydaRel.Tracker.ServerStub
         /// <summary>The synced spans of each user, by their id.</summary>
         public Dictionary<Guid, Dictionary<Guid, JsonObject>> Records { get; } = new Dictionary<Guid, Dictionary<Guid, JsonObject>>();
 
+        public List<TaskRecord> Tasks { get; } = new List<TaskRecord>();
+
+        /// <summary>Where each user works today, by user and date.</summary>
+        public Dictionary<(Guid, DateTime), string> HybridWorkModes { get; } = new Dictionary<(Guid, DateTime), string>();
+
+        public Dictionary<Guid, TimerOwner> TimerOwners { get; } = new Dictionary<Guid, TimerOwner>();
+
         /// <summary>The synced tracker events of each user.</summary>
         public Dictionary<Guid, List<JsonObject>> TrackerEvents { get; } = new Dictionary<Guid, List<JsonObject>>();
 
@@ -77,7 +99,12 @@ namespace CydaRel.Tracker.ServerStub
         public Session FindSession(HttpRequest request)
         {
             var header = request.Headers.Authorization.ToString();
-            return header.StartsWith("Bearer ") && _sessions.TryGetValue(header.Substring(7), out var session) ? session : null;
+            return FindSession(header.StartsWith("Bearer ") ? header.Substring(7) : request.Query["access_token"].ToString());
+        }
+
+        public Session FindSession(string token)
+        {
+            return token != null && _sessions.TryGetValue(token, out var session) ? session : null;
         }
 
         public void CloseSession(HttpRequest request)

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using CydaRel.Tracker.Core;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.ActivityComponent.Models;
+using CydaRel.Tracker.Core.ActivityComponent.TaskTracker;
 using CydaRel.Tracker.Core.ActivityComponent.TrackingProcessors.Interfaces;
 using CydaRel.Tracker.Core.ApplicationComponent;
 using CydaRel.Tracker.Core.Common;
@@ -22,8 +23,14 @@ namespace CydaRel.Tracker.Tests
     /// updater): runs UI work inline and records what was asked of it.
     /// </summary>
     public class FakeWindowsServices : ITaskWrapper, ITrackerInteractiveControl, IScreenLockHandler,
-        IUserLastActiveOnTrackingObservable, IAutoUpdateService, IDeviceDetailsService, IApplicationShutdownService, IPowerActionService
+        IUserLastActiveOnTrackingObservable, IAutoUpdateService, IDeviceDetailsService, IApplicationShutdownService, IPowerActionService,
+        ITaskTrackerWindowHost
     {
+        public string DesktopName { get; set; } = "DESKTOP";
+
+        public event EventHandler ScreenLocked;
+        public event EventHandler ScreenUnlocked;
+
         public bool IsSoleSession { get; set; } = true;
 
         public List<string> Calls { get; } = new List<string>();
@@ -53,7 +60,8 @@ namespace CydaRel.Tracker.Tests
         public string GetPlatform() => "Windows";
         public string GetOsName() => "Windows 11";
         public string GetOsVersion() => "22631";
-        public string GetDesktopName() => "DESKTOP";
+        public string GetDesktopName() => DesktopName;
+        public void SurfaceWindow() => Calls.Add(nameof(SurfaceWindow));
         public string GetDesktopUserName() => "user";
         public string GetDesktopMacAddress() => "001122334455";
         public void ShutDown() => Calls.Add(nameof(ShutDown));
@@ -90,6 +98,7 @@ namespace CydaRel.Tracker.Tests
             container.RegisterInstance<IDeviceDetailsService>(fake);
             container.RegisterInstance<IApplicationShutdownService>(fake);
             container.RegisterInstance<IPowerActionService>(fake);
+            container.RegisterInstance<ITaskTrackerWindowHost>(fake);
             return container;
         }
     }

@@ -24,6 +24,9 @@ namespace CydaRel.Tracker.Core.ActivityComponent.Interfaces
         /// <summary>Starts or resumes work.</summary>
         Task StartTrackingAsync();
 
+        /// <summary>Starts work on a task (or none), described as given; work in progress on another ends.</summary>
+        Task StartTaskAsync(string taskId, string description);
+
         /// <summary>
         /// Pauses work for a break, for the reason given if any; with a planned length, work
         /// resumes by itself after it.

@@ -24,6 +24,9 @@ namespace CydaRel.Tracker.Core.ActivityComponent.Models
         public Guid? BreakReasonId { get; set; }
         public string UserComments { get; set; }
 
+        /// <summary>The Task Tracker task the work was for, if any.</summary>
+        public string TaskId { get; set; }
+
         [JsonIgnore]
         public bool IsSynced { get; set; }
     }

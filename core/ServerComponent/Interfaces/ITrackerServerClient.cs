@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CydaRel.Tracker.Core.ActivityComponent.Models;
+using CydaRel.Tracker.Core.ActivityComponent.TaskTracker.Models;
 using CydaRel.Tracker.Core.ServerComponent.Models;
 
 namespace CydaRel.Tracker.Core.ServerComponent.Interfaces
@@ -28,5 +29,14 @@ namespace CydaRel.Tracker.Core.ServerComponent.Interfaces
         Task SyncAsync(IList<DayActivitySummaryModel> records, IList<TrackerEventModel> trackerEvents);
 
         Task<List<ActivitySummaryResponseModel>> GetActivitySummaryAsync(DateTime timeSheetDate);
+
+        Task<List<TaskItemAppEntity>> GetTasksAsync();
+        Task<TaskCatalogResponseModel> GetTaskCatalogAsync();
+        Task<TaskItemAppEntity> CreateTaskAsync(string name, string projectId, string activityId);
+
+        /// <summary>Where the user works today ("Office" or "Home"), or null when not yet told.</summary>
+        Task<string> GetHybridWorkModeAsync();
+
+        Task SaveHybridWorkModeAsync(string mode);
     }
 }

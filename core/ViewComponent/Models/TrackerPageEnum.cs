@@ -9,6 +9,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.Models
         AppSummary,
         Events,
         Settings,
-        MoreOptions
+        MoreOptions,
+        Breaks
     }
 }

@@ -1,6 +1,6 @@
 namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels
 {
-    public interface IUserBreaksViewModel
+    public interface IUserBreaksViewModel : IPageViewModel
     {
     }
 }
