@@ -12,6 +12,8 @@ using CydaRel.Tracker.Core.DatabaseComponent;
 using CydaRel.Tracker.Core.DatabaseComponent.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.MaintenanceComponent;
+using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent;
 using CydaRel.Tracker.Core.ServerComponent.Ett;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
@@ -62,6 +64,7 @@ namespace CydaRel.Tracker.Core
             container.RegisterSingleton<IEttTimerHubClient, EttTimerHubClient>();
             container.RegisterSingleton<IMultiDesktopConflictUiState, MultiDesktopConflictUiState>();
             container.RegisterSingleton<IHybridWorkService, HybridWorkService>();
+            container.RegisterSingleton<IDeviceContextService, DeviceContextService>();
 
             #endregion
 

@@ -28,8 +28,8 @@ namespace CydaRel.Tracker.Core.ApplicationComponent
         private readonly IInMemoryDb _inMemoryDb;
         private readonly ITaskWrapper _taskWrapper;
         private readonly IUserContextRegistryService _userContextRegistryService;
-        private readonly IDeviceDetailsService _deviceDetailsService;
-        private readonly ISilentModeHelper _silentModeHelper;
+        private readonly IDeviceContextService _deviceContextService;
+        private readonly IApplicationRegistryService _applicationRegistryService;
         private readonly ITrackerInteractiveViewModel _trackerInteractiveViewModel;
         private readonly ITrackerServerClient _trackerServerClient;
 
@@ -38,8 +38,8 @@ namespace CydaRel.Tracker.Core.ApplicationComponent
             IInMemoryDb inMemoryDb,
             ITaskWrapper taskWrapper,
             IUserContextRegistryService userContextRegistryService,
-            IDeviceDetailsService deviceDetailsService,
-            ISilentModeHelper silentModeHelper,
+            IDeviceContextService deviceContextService,
+            IApplicationRegistryService applicationRegistryService,
             ITrackerInteractiveViewModel trackerInteractiveViewModel,
             ITrackerServerClient trackerServerClient)
         {
@@ -49,8 +49,8 @@ namespace CydaRel.Tracker.Core.ApplicationComponent
             _inMemoryDb = inMemoryDb;
             _taskWrapper = taskWrapper;
             _userContextRegistryService = userContextRegistryService;
-            _deviceDetailsService = deviceDetailsService;
-            _silentModeHelper = silentModeHelper;
+            _deviceContextService = deviceContextService;
+            _applicationRegistryService = applicationRegistryService;
             _trackerInteractiveViewModel = trackerInteractiveViewModel;
         }
 
@@ -65,10 +65,13 @@ namespace CydaRel.Tracker.Core.ApplicationComponent
                 _inMemoryDb.UserContextAppEntity = _userContextRegistryService.GetUserContextFromRegistry() ?? new UserContextAppEntity();
             });
 
-            Utilities.TryCatch("Loading the device context", () =>
+            Utilities.TryCatch("Loading the device context", _deviceContextService.FillDeviceContext);
+
+            // The application runs now: an earlier exit by choice is over.
+            Utilities.TryCatch("Reading the exit and restart flags", () =>
             {
-                _inMemoryDb.DeviceContextAppEntity.TrackerVersion = _deviceDetailsService.GetTrackerVersion();
-                _inMemoryDb.DeviceContextAppEntity.IsApplicationRunningInSilentMode = _silentModeHelper.IsTheApplicationRunningInSilentMode(true);
+                _loggingManager.Info($"Started after a restart by the keep-alive helper: {_applicationRegistryService.IsAosRestartedStatusExistsInTheRegistry()}");
+                _applicationRegistryService.SaveUserExitedByChoiceInTheRegistry(false);
             });
 
             #endregion
@@ -105,6 +108,7 @@ namespace CydaRel.Tracker.Core.ApplicationComponent
             });
 
             _trackerInteractiveViewModel.ShowScreen(await StartScreenAsync().ConfigureAwait(false));
+            await Utilities.TryCatchFunc("Checking for an update", () => _unityContainer.Resolve<IAutoUpdateService>().EnsureApplicationIsUpToDate(), Task.CompletedTask).ConfigureAwait(false);
             _loggingManager.Exit(nameof(Initialize), nameof(ApplicationController));
         }
 

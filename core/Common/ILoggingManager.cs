@@ -15,5 +15,8 @@ namespace CydaRel.Tracker.Core.Common
         void Error(string message, string methodName, string className);
         void Error(Exception exception, string methodName = null, string className = null);
         void FlushLog();
+
+        /// <summary>The file the log is written to.</summary>
+        string LogFilePath { get; }
     }
 }

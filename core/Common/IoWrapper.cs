@@ -14,9 +14,14 @@ namespace CydaRel.Tracker.Core.Common
             Directory.CreateDirectory(path);
         }
 
+        /// <summary>Reads the file whole, also while another writer (such as the log) holds it open.</summary>
         public string ReadAllText(string path)
         {
-            return File.ReadAllText(path);
+            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var reader = new StreamReader(stream))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
         public void FileWriteAllText(string contents, string path)

@@ -29,6 +29,8 @@ namespace CydaRel.Tracker.Core.DatabaseComponent
 
         /// <summary>True when the last sync could not reach or was refused by the server.</summary>
         public bool IsLastSyncFailed { get; private set; }
+        public DateTime? LastSyncUtc { get; private set; }
+        public event EventHandler SyncFinished;
 
         public async Task ForceSync(bool force)
         {
@@ -53,11 +55,14 @@ namespace CydaRel.Tracker.Core.DatabaseComponent
                 records.ForEach(r => r.IsSynced = true);
                 trackerEvents.ForEach(e => e.IsSynced = true);
                 IsLastSyncFailed = false;
+                LastSyncUtc = DateTime.UtcNow;
+                SyncFinished?.Invoke(this, EventArgs.Empty);
             }
             catch (Exception exception)
             {
                 IsLastSyncFailed = true;
                 _loggingManager.Error(exception, nameof(ForceSync), nameof(DatabaseController));
+                SyncFinished?.Invoke(this, EventArgs.Empty);
             }
             finally
             {

@@ -9,6 +9,7 @@ using CydaRel.Tracker.Core.ActivityComponent.TaskTracker.Models;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.ConfigManager;
 using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
+using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Models;
@@ -120,6 +121,16 @@ namespace CydaRel.Tracker.Core.ServerComponent
         public Task SaveHybridWorkModeAsync(string mode)
         {
             return SendAsync<object>(HttpMethod.Post, "api/hybrid-work", new { mode }, BearerToken());
+        }
+
+        public Task SendDeviceContextAsync(DeviceContextAppEntity deviceContext)
+        {
+            return SendAsync<object>(HttpMethod.Post, "api/device", deviceContext, BearerToken());
+        }
+
+        public Task SendSupportLogsAsync(string log, string eventLog)
+        {
+            return SendAsync<object>(HttpMethod.Post, "api/support/logs", new { log, eventLog }, BearerToken());
         }
 
         private class HybridWorkModel

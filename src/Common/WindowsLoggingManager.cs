@@ -16,6 +16,8 @@ namespace CydaRel.Tracker.Windows.Common
         private static readonly object _lock = new object();
         private static StreamWriter _writer;
 
+        public string LogFilePath { get; private set; }
+
         public void Initialize(IConfigManager configManager)
         {
             var logFolder = Path.Combine(
@@ -23,10 +25,11 @@ namespace CydaRel.Tracker.Windows.Common
                 configManager.ProductModuleName,
                 "Logs");
             Directory.CreateDirectory(logFolder);
+            LogFilePath = Path.Combine(logFolder, "Tracker.log");
 
             lock (_lock)
             {
-                _writer ??= new StreamWriter(new FileStream(Path.Combine(logFolder, "Tracker.log"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
+                _writer ??= new StreamWriter(new FileStream(LogFilePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
             }
         }
 

@@ -67,9 +67,10 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                 using (var process = new Process())
                 {
                     // Configure the process using the StartInfo properties.
-                    process.StartInfo.FileName = uninstallExeFullPath;
+                    // The copy runs, so the uninstaller can remove the folder it came from.
+                    process.StartInfo.FileName = tmpFile;
                     process.Start();
-                    _loggingManager.Info("Uninstall process started with " + uninstallExeFullPath);
+                    _loggingManager.Info("Uninstall process started with " + tmpFile);
                 }
             });
         }

@@ -175,9 +175,9 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                         }
                         if (string.IsNullOrWhiteSpace(nameOfPropertyToUpdate) || nameOfPropertyToUpdate == "EmployeeCode")
                         {
-                            userContextRegistryStorageKey.SetValue("EmployeeCode", _inMemoryDb.UserContextAppEntity.EmployeeCode ?? string.Empty);
+                            userContextRegistryStorageKey.SetValue("EmployeeCode", userContextAppEntity.EmployeeCode ?? string.Empty);
 
-                            _loggingManager.Info($"Saving User context: {nameOfPropertyToUpdate} => {_inMemoryDb.UserContextAppEntity.EmployeeCode}");
+                            _loggingManager.Info($"Saving User context: {nameOfPropertyToUpdate} => {userContextAppEntity.EmployeeCode}");
                         }
                         if (string.IsNullOrWhiteSpace(nameOfPropertyToUpdate) || nameOfPropertyToUpdate == "EttBasePath")
                         {

@@ -19,6 +19,8 @@ namespace CydaRel.Tracker.ServerStub
                     var session = store.FindSession(http);
                     if (session?.CompanyId == null)
                         return AccountEndpoints.Error(401, "Please log in again.");
+                    if (store.Companies.First(c => c.Id == session.CompanyId).TrackerConfig["isSubscriptionEnded"]?.GetValue<bool>() == true)
+                        return AccountEndpoints.Error(403, "The company's subscription has ended.");
 
                     if (!store.Records.TryGetValue(session.UserId, out var records))
                         store.Records[session.UserId] = records = new Dictionary<Guid, JsonObject>();

@@ -21,6 +21,7 @@ public partial class Program
         AccountEndpoints.Map(app);
         ActivityEndpoints.Map(app);
         TaskEndpoints.Map(app);
+        TaskEndpoints.MapMaintenance(app);
         app.MapHub<TimerHub>("/hubs/timer");
         return app;
     }

@@ -6,6 +6,7 @@ namespace CydaRel.Tracker.ServerStub
 {
     public record CreateTaskRequest(string Name, string ProjectId, string ActivityId);
     public record HybridWorkRequest(string Mode);
+    public record SupportLogsRequest(string Log, string EventLog);
 
     public static class TaskEndpoints
     {
@@ -44,6 +45,31 @@ namespace CydaRel.Tracker.ServerStub
                 store.HybridWorkModes[(session.UserId, DateTime.UtcNow.Date)] = request.Mode;
                 return Results.Ok(new { mode = request.Mode });
             }));
+        }
+
+        /// <summary>The agent's device details, its support logs, and the update feeds it reads.</summary>
+        public static void MapMaintenance(WebApplication app)
+        {
+            app.MapPost("/api/device", (JsonObject device, HttpRequest http, TrackerStore store) => WithSession(http, store, session =>
+            {
+                store.Devices[session.UserId] = device;
+                return Results.Ok();
+            }));
+
+            app.MapPost("/api/support/logs", (SupportLogsRequest request, HttpRequest http, TrackerStore store) => WithSession(http, store, session =>
+            {
+                store.SupportLogs.Add((session.UserId, request.Log, request.EventLog));
+                return Results.Ok();
+            }));
+
+            // A feed is the folder releases/<channel> beside the stand-in; without one it lists no release.
+            app.MapGet("/releases/{channel}/{file}", (string channel, string file) =>
+            {
+                var path = Path.Combine(AppContext.BaseDirectory, "releases", Path.GetFileName(channel), Path.GetFileName(file));
+                if (File.Exists(path))
+                    return Results.File(path);
+                return file == "releases.json" ? Results.Text("[]", "application/json") : Results.NotFound();
+            });
         }
 
         /// <summary>Runs the endpoint under the store's lock for a user logged in to a company.</summary>

@@ -81,6 +81,12 @@ namespace CydaRel.Tracker.ServerStub
 
         public Dictionary<Guid, TimerOwner> TimerOwners { get; } = new Dictionary<Guid, TimerOwner>();
 
+        /// <summary>The last device details each user's agent reported.</summary>
+        public Dictionary<Guid, JsonObject> Devices { get; } = new Dictionary<Guid, JsonObject>();
+
+        /// <summary>The logs agents sent for support, by user.</summary>
+        public List<(Guid UserId, string Log, string EventLog)> SupportLogs { get; } = new List<(Guid, string, string)>();
+
         /// <summary>The synced tracker events of each user.</summary>
         public Dictionary<Guid, List<JsonObject>> TrackerEvents { get; } = new Dictionary<Guid, List<JsonObject>>();
 

@@ -12,6 +12,7 @@ using CydaRel.Tracker.Core.Common.ConfigManager;
 using CydaRel.Tracker.Core.Common.Enums;
 using CydaRel.Tracker.Core.Common.Interfaces;
 using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
+using CydaRel.Tracker.Core.ServerComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
 using CydaRel.Tracker.Windows.MaintenanceComponent;
 using Unity;
@@ -24,7 +25,7 @@ namespace CydaRel.Tracker.Tests
     /// </summary>
     public class FakeWindowsServices : ITaskWrapper, ITrackerInteractiveControl, IScreenLockHandler,
         IUserLastActiveOnTrackingObservable, IAutoUpdateService, IDeviceDetailsService, IApplicationShutdownService, IPowerActionService,
-        ITaskTrackerWindowHost
+        ITaskTrackerWindowHost, IBrowserService, IEventLogProvider, ISingleApplicationMutexService
     {
         public string DesktopName { get; set; } = "DESKTOP";
 
@@ -62,6 +63,11 @@ namespace CydaRel.Tracker.Tests
         public string GetOsVersion() => "22631";
         public string GetDesktopName() => DesktopName;
         public void SurfaceWindow() => Calls.Add(nameof(SurfaceWindow));
+        public string GetChromeVersion() => "120.0";
+        public string GetFirefoxVersion() => "Not found";
+        public string GetEdgeVersion() => string.Empty;
+        public string GenerateEventLogErrorsFile() => null;
+        public void EnsureAosIsRunning() => Calls.Add(nameof(EnsureAosIsRunning));
         public string GetDesktopUserName() => "user";
         public string GetDesktopMacAddress() => "001122334455";
         public void ShutDown() => Calls.Add(nameof(ShutDown));
@@ -99,6 +105,9 @@ namespace CydaRel.Tracker.Tests
             container.RegisterInstance<IApplicationShutdownService>(fake);
             container.RegisterInstance<IPowerActionService>(fake);
             container.RegisterInstance<ITaskTrackerWindowHost>(fake);
+            container.RegisterInstance<IBrowserService>(fake);
+            container.RegisterInstance<IEventLogProvider>(fake);
+            container.RegisterInstance<ISingleApplicationMutexService>(fake);
             return container;
         }
     }

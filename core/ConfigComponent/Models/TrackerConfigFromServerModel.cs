@@ -23,5 +23,11 @@ namespace CydaRel.Tracker.Core.ConfigComponent.Models
 
         /// <summary>The reasons a user may give for breaking a work-time rule.</summary>
         public List<WorkMatrixViolationReasons> WorkMatrixViolationReasons { get; set; } = new List<WorkMatrixViolationReasons>();
+
+        /// <summary>The company's subscription has ended: nothing is tracked until it is renewed.</summary>
+        public bool IsSubscriptionEnded { get; set; }
+
+        public string PlayStoreUrl { get; set; }
+        public string AppStoreUrl { get; set; }
     }
 }

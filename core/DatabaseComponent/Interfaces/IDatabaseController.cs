@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 
 namespace CydaRel.Tracker.Core.DatabaseComponent.Interfaces
@@ -8,5 +9,11 @@ namespace CydaRel.Tracker.Core.DatabaseComponent.Interfaces
         Task ForceSync(bool force);
 
         bool IsLastSyncFailed { get; }
+
+        /// <summary>When the last sync reached the server; null before the first.</summary>
+        DateTime? LastSyncUtc { get; }
+
+        /// <summary>Raised after each sync, good or failed.</summary>
+        event EventHandler SyncFinished;
     }
 }

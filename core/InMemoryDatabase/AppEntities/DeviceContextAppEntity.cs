@@ -9,5 +9,14 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase.AppEntities
 
         public string TrackerVersion { get => _trackerVersion; set => SetProperty(ref _trackerVersion, value); }
         public bool IsApplicationRunningInSilentMode { get; set; }
+        public string Platform { get; set; }
+        public string OsName { get; set; }
+        public string OsVersion { get; set; }
+        public string DesktopName { get; set; }
+        public string DesktopUserName { get; set; }
+        public string MacAddress { get; set; }
+        public string ChromeVersion { get; set; }
+        public string FirefoxVersion { get; set; }
+        public string EdgeVersion { get; set; }
     }
 }

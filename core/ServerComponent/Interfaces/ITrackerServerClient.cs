@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using CydaRel.Tracker.Core.ActivityComponent.Models;
 using CydaRel.Tracker.Core.ActivityComponent.TaskTracker.Models;
+using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
 using CydaRel.Tracker.Core.ServerComponent.Models;
 
 namespace CydaRel.Tracker.Core.ServerComponent.Interfaces
@@ -38,5 +39,11 @@ namespace CydaRel.Tracker.Core.ServerComponent.Interfaces
         Task<string> GetHybridWorkModeAsync();
 
         Task SaveHybridWorkModeAsync(string mode);
+
+        /// <summary>Keeps the device's details at the server.</summary>
+        Task SendDeviceContextAsync(DeviceContextAppEntity deviceContext);
+
+        /// <summary>Sends the agent's log and the system's error events, for support.</summary>
+        Task SendSupportLogsAsync(string log, string eventLog);
     }
 }

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.Constants;
@@ -13,6 +15,7 @@ using CydaRel.Tracker.Core.ServerComponent;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Core.ViewComponent.Models;
+using Unity;
 
 namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 {
@@ -31,6 +34,10 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         private readonly IUserContextRegistryService _userContextRegistryService;
         private readonly ITrackingService _trackingService;
         private readonly IDatabaseController _databaseController;
+        private readonly IDeviceContextService _deviceContextService;
+        private readonly IHybridWorkService _hybridWorkService;
+        private readonly IEventLogProvider _eventLogProvider;
+        private readonly IIoWrapper _ioWrapper;
 
         private TrackerScreenEnum? _currentScreen;
         private TrackerPageEnum _currentPage = TrackerPageEnum.Timer;
@@ -43,8 +50,8 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         private bool _isAppStorePopupVisible;
         private bool _isSyncMessagePopupOpened;
         private bool _isNotStartedAlertMessagePopUpOpend;
-        private bool _isCydaRelSyncVisible;
-        private bool _isSubscriptionEndedVisible;
+        private string _troubleshootMessage;
+        private string _notStartedMessage;
 
         #endregion
 
@@ -54,15 +61,40 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             ITrackerServerClient trackerServerClient,
             IUserContextRegistryService userContextRegistryService,
             ITrackingService trackingService,
-            IDatabaseController databaseController)
+            IDatabaseController databaseController,
+            IDeviceContextService deviceContextService,
+            IHybridWorkService hybridWorkService,
+            IEventLogProvider eventLogProvider,
+            IIoWrapper ioWrapper,
+            IUnityContainer unityContainer)
         {
+            // The store popups inherit this view model; their store view model is reached when
+            // a link is opened, because it refers back to this one.
+            OpenPlayStoreCommand = new RelayCommand(() => unityContainer.Resolve<IPlayStoreViewModel>().OpenPlayStore());
+            OpenAppStoreCommand = new RelayCommand(() => unityContainer.Resolve<IPlayStoreViewModel>().OpenAppStore());
             _trackingService = trackingService;
             _databaseController = databaseController;
+            _deviceContextService = deviceContextService;
+            _hybridWorkService = hybridWorkService;
+            _eventLogProvider = eventLogProvider;
+            _ioWrapper = ioWrapper;
             _inMemoryDb = inMemoryDb;
             _loggingManager = loggingManager;
             _taskWrapper = taskWrapper;
             _trackerServerClient = trackerServerClient;
             _userContextRegistryService = userContextRegistryService;
+            ((INotifyPropertyChanged)_inMemoryDb).PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(IInMemoryDb.TrackerConfigFromServer))
+                {
+                    RaisePropertyChanged(nameof(IsSubscriptionEndedVisible));
+                }
+            };
+            _databaseController.SyncFinished += (s, e) =>
+            {
+                IsSyncMessagePopupOpened = _databaseController.IsLastSyncFailed;
+                TroubleshootMessage = _databaseController.IsLastSyncFailed ? "Your time could not be sent to the server. Click here to try again." : null;
+            };
         }
 
         /// <summary>True once the Task Tracker window owns the screen.</summary>
@@ -76,6 +108,9 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         public bool IsForgotPasswordViewVisible => _currentScreen == TrackerScreenEnum.ForgotPassword;
         public bool IsEmployeeCodeViewVisible => _currentScreen == TrackerScreenEnum.EmployeeCode;
         public bool IsTrackerViewVisible => _currentScreen == TrackerScreenEnum.Tracker;
+
+        /// <summary>Until the first screen is chosen at start.</summary>
+        public bool IsSplashVisible => _currentScreen == null;
 
         public bool IsTimerPageVisible => _currentPage == TrackerPageEnum.Timer;
         public bool IsActivityPageVisible => _currentPage == TrackerPageEnum.Activity;
@@ -108,13 +143,16 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             RaisePropertyChanged(nameof(IsForgotPasswordViewVisible));
             RaisePropertyChanged(nameof(IsEmployeeCodeViewVisible));
             RaisePropertyChanged(nameof(IsTrackerViewVisible));
+            RaisePropertyChanged(nameof(IsSplashVisible));
 
-            // The tracker always opens on its Home tab, and starts tracking if the user context
-            // says so.
+            // The tracker always opens on its Home tab and starts tracking if the user context
+            // says so; the device and today's work place are reported for the user.
             if (screen == TrackerScreenEnum.Tracker)
             {
                 SwitchViewHandler?.Invoke(this, EventArgs.Empty);
                 _trackingService.AutoStartAsync();
+                _taskWrapper.ExecuteAsyncFunctionInNewThread("Reporting the device", _deviceContextService.ReportDeviceContextAsync);
+                _hybridWorkService.LoadHybridWorkMode();
             }
         }
 
@@ -149,8 +187,13 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         public bool IsAppStorePopupVisible { get => _isAppStorePopupVisible; set => SetProperty(ref _isAppStorePopupVisible, value); }
         public bool IsSyncMessagePopupOpened { get => _isSyncMessagePopupOpened; set => SetProperty(ref _isSyncMessagePopupOpened, value); }
         public bool IsNotStartedAlertMessagePopUpOpend { get => _isNotStartedAlertMessagePopUpOpend; set => SetProperty(ref _isNotStartedAlertMessagePopUpOpend, value); }
-        public bool IsCydaRelSyncVisible { get => _isCydaRelSyncVisible; set => SetProperty(ref _isCydaRelSyncVisible, value); }
-        public bool IsSubscriptionEndedVisible { get => _isSubscriptionEndedVisible; set => SetProperty(ref _isSubscriptionEndedVisible, value); }
+        public ICommand OpenPlayStoreCommand { get; }
+        public ICommand OpenAppStoreCommand { get; }
+        public string TroubleshootMessage { get => _troubleshootMessage; set => SetProperty(ref _troubleshootMessage, value); }
+        public string NotStartedMessage { get => _notStartedMessage; set => SetProperty(ref _notStartedMessage, value); }
+
+        /// <summary>The server says the company's subscription has ended.</summary>
+        public bool IsSubscriptionEndedVisible => _inMemoryDb.TrackerConfigFromServer.IsSubscriptionEnded;
 
         /// <summary>
         /// Re-reads every flag, so the views and the converters that read the database update;
@@ -277,16 +320,73 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         #endregion
 
-        #region Later issues
+        #region Troubleshooting
 
         public void TryToTroubleShootSyncProblem()
         {
-            throw new NotImplementedException("issue 8");
+            _taskWrapper.ExecuteAsyncFunctionInNewThread(nameof(TryToTroubleShootSyncProblem), TroubleShootSyncProblemAsync);
         }
 
+        /// <summary>Syncs again; if that still fails, sends the log and the system's error events for support.</summary>
+        public async Task TroubleShootSyncProblemAsync()
+        {
+            TroubleshootMessage = "Trying to sync again...";
+            await _databaseController.ForceSync(true).ConfigureAwait(false);
+            if (!_databaseController.IsLastSyncFailed)
+            {
+                TroubleshootMessage = "Your time is synced.";
+                return;
+            }
+
+            try
+            {
+                _loggingManager.FlushLog();
+                var eventLogFile = _eventLogProvider.GenerateEventLogErrorsFile();
+                await _trackerServerClient.SendSupportLogsAsync(_ioWrapper.ReadAllText(_loggingManager.LogFilePath),
+                    eventLogFile == null ? null : _ioWrapper.ReadAllText(eventLogFile)).ConfigureAwait(false);
+                TroubleshootMessage = "The sync still fails; the logs were sent to support.";
+            }
+            catch (Exception exception)
+            {
+                _loggingManager.Error(exception, nameof(TroubleShootSyncProblemAsync), nameof(TrackerInteractiveViewModel));
+                TroubleshootMessage = ServerMessages.For(exception);
+            }
+        }
+
+        /// <summary>Tells why tracking is not running.</summary>
         public void TryToTroubleShootNotWorkStartingProblem()
         {
-            throw new NotImplementedException("issue 8");
+            var userContext = _inMemoryDb.UserContextAppEntity;
+            if (!userContext.UserId.HasValue || userContext.IsUserLoggedOut)
+            {
+                NotStartedMessage = "You are logged out: log in to start tracking.";
+            }
+            else if (_inMemoryDb.TrackerConfigFromServer.IsSubscriptionEnded)
+            {
+                NotStartedMessage = "Your company's subscription has ended, so nothing is tracked.";
+            }
+            else if (_inMemoryDb.TrackingInProgress)
+            {
+                NotStartedMessage = "Tracking is running.";
+            }
+            else if (_inMemoryDb.TimeSummaryAppEntity.FinishDateTimeEntity != null)
+            {
+                NotStartedMessage = "You finished the day: resume to track again.";
+            }
+            else if (_inMemoryDb.TimeSummaryAppEntity.StartDateTimeEntity != null)
+            {
+                NotStartedMessage = "Tracking is paused: resume it to go on.";
+            }
+            else if (!_inMemoryDb.IsThereAnActiveShiftNow(null))
+            {
+                NotStartedMessage = "It is outside your work hours: start tracking yourself if you work now.";
+            }
+            else
+            {
+                NotStartedMessage = "Tracking has not started yet: start it from the resume button.";
+            }
+
+            IsNotStartedAlertMessagePopUpOpend = true;
         }
 
         #endregion
