@@ -2,26 +2,33 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using CydaRel.Tracker.Core.ActivityComponent.Models;
 using CydaRel.Tracker.Core.Common;
+using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
+using CydaRel.Tracker.Core.ConfigComponent.Models;
 using CydaRel.Tracker.Core.DatabaseComponent.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
+using Newtonsoft.Json;
 
 namespace CydaRel.Tracker.Core.DatabaseComponent
 {
     /// <summary>
     /// Sends the records and events not yet at the server. What fails to go stays unsynced and
-    /// goes with the next sync.
+    /// goes with the next sync, as does a record that changed while it was being sent.
     /// </summary>
     public class DatabaseController : IDatabaseController
     {
         private readonly IInMemoryDb _inMemoryDb;
         private readonly ITrackerServerClient _trackerServerClient;
+        private readonly IApplicationDateTimeService _applicationDateTimeService;
         private readonly ILoggingManager _loggingManager;
         private readonly SemaphoreSlim _syncLock = new SemaphoreSlim(1, 1);
 
-        public DatabaseController(IInMemoryDb inMemoryDb, ITrackerServerClient trackerServerClient, ILoggingManager loggingManager)
+        public DatabaseController(IInMemoryDb inMemoryDb, ITrackerServerClient trackerServerClient,
+            IApplicationDateTimeService applicationDateTimeService, ILoggingManager loggingManager)
         {
+            _applicationDateTimeService = applicationDateTimeService;
             _inMemoryDb = inMemoryDb;
             _trackerServerClient = trackerServerClient;
             _loggingManager = loggingManager;
@@ -37,6 +44,11 @@ namespace CydaRel.Tracker.Core.DatabaseComponent
             await _syncLock.WaitAsync().ConfigureAwait(false);
             try
             {
+                if (force)
+                {
+                    CutOpenSpan();
+                }
+
                 var records = _inMemoryDb.DayActivitySummaryModels.Where(r => !r.IsSynced).ToList();
                 var trackerEvents = _inMemoryDb.TrackerEvents.Where(e => !e.IsSynced).ToList();
                 if (!force && records.Count == 0 && trackerEvents.Count == 0)
@@ -51,8 +63,9 @@ namespace CydaRel.Tracker.Core.DatabaseComponent
                 }
 
                 _loggingManager.Info($"Syncing {records.Count} records and {trackerEvents.Count} events.");
+                var takenRecords = records.Select(JsonConvert.SerializeObject).ToList();
                 await _trackerServerClient.SyncAsync(records, trackerEvents).ConfigureAwait(false);
-                records.ForEach(r => r.IsSynced = true);
+                records.Where((r, i) => JsonConvert.SerializeObject(r) == takenRecords[i]).ToList().ForEach(r => r.IsSynced = true);
                 trackerEvents.ForEach(e => e.IsSynced = true);
                 IsLastSyncFailed = false;
                 LastSyncUtc = DateTime.UtcNow;
@@ -68,6 +81,34 @@ namespace CydaRel.Tracker.Core.DatabaseComponent
             {
                 _syncLock.Release();
             }
+        }
+
+        /// <summary>
+        /// A forced sync may be the last: the open span is closed now, so that it goes with its
+        /// length, and the same span goes on from this moment.
+        /// </summary>
+        private void CutOpenSpan()
+        {
+            var openSpan = _inMemoryDb.DayActivitySummaryModels.LastOrDefault(r => r.EndApplicationDateTimeEntity == null);
+            if (openSpan == null)
+            {
+                return;
+            }
+
+            var now = _applicationDateTimeService.GetCurrentUtcDateTime();
+            openSpan.EndApplicationDateTimeEntity = ApplicationDateTimeEntity.FromUtc(now);
+            openSpan.TimeInMilliseconds = (now - openSpan.StartApplicationDateTimeEntity.RunningDateTime).TotalMilliseconds;
+            openSpan.IsSynced = false;
+            _inMemoryDb.DayActivitySummaryModels.Add(new DayActivitySummaryModel
+            {
+                UserId = openSpan.UserId,
+                TimeSheetDate = openSpan.TimeSheetDate,
+                TrackerStatus = openSpan.TrackerStatus,
+                StartApplicationDateTimeEntity = ApplicationDateTimeEntity.FromUtc(now),
+                BreakReasonId = openSpan.BreakReasonId,
+                UserComments = openSpan.UserComments,
+                TaskId = openSpan.TaskId
+            });
         }
     }
 }

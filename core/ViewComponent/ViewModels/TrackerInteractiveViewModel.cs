@@ -8,7 +8,9 @@ using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.Constants;
 using CydaRel.Tracker.Core.Common.Interfaces;
+using CydaRel.Tracker.Core.ConfigComponent.Models;
 using CydaRel.Tracker.Core.DatabaseComponent.Interfaces;
+using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent;
@@ -283,12 +285,17 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         /// <summary>
         /// Stops tracking and syncs the day, ends the session at the server, marks the saved
-        /// context logged out and shows the login screen.
+        /// context logged out, leaves nothing of the user's day or configuration for the next user
+        /// and shows the login screen.
         /// </summary>
         public async Task LogoutAsync()
         {
             await _trackingService.StopAsync().ConfigureAwait(false);
             await _databaseController.ForceSync(true).ConfigureAwait(false);
+            _inMemoryDb.DayActivitySummaryModels.Clear();
+            _inMemoryDb.TrackerEvents.Clear();
+            _inMemoryDb.TimeSummaryAppEntity = new TimeSummaryAppEntity();
+            _inMemoryDb.TrackerConfigFromServer = new TrackerConfigFromServerModel();
             try
             {
                 await _trackerServerClient.LogoutAsync().ConfigureAwait(false);

@@ -148,6 +148,25 @@ namespace CydaRel.Tracker.Tests.Account
         }
 
         [Fact]
+        public void AfterALogOutTheNextUserFindsNothingOfTheFirstUsersDay()
+        {
+            LogIn("cy@fabrikam.test", "Secret#3");
+            ((TrackingRepresentationViewModel)_container.Resolve<ITrackingRepresentationViewModel>()).ResumeCommand.Execute(null);
+            Assert.NotEmpty(InMemoryDb.TrackerEvents);
+            MainViewModel.LogoutCommandHandler();
+            Assert.Equal(0, InMemoryDb.TrackerConfigFromServer.TrackerSettings.TaskTrackerMode);
+
+            LogIn("dan@initech.test", "Secret#4");
+            Assert.True(MainViewModel.IsSubscriptionEndedVisible);
+            Assert.Empty(InMemoryDb.DayActivitySummaryModels);
+            Assert.Empty(InMemoryDb.TrackerEvents);
+            Assert.Null(InMemoryDb.TimeSummaryAppEntity.StartDateTimeEntity);
+
+            MainViewModel.LogoutCommandHandler();
+            Assert.False(MainViewModel.IsSubscriptionEndedVisible);
+        }
+
+        [Fact]
         public void AStartWithASavedUserFetchesTheConfigOrSendsARefusedTokenToLogin()
         {
             LogIn("cy@fabrikam.test", "Secret#3");

@@ -178,6 +178,45 @@ namespace CydaRel.Tracker.Tests.Tracking
         }
 
         [Fact]
+        public void ASyncBecauseTheSystemShutsDownSendsTheRunningSpanUpToThatMoment()
+        {
+            LogInAndStart(_server.BaseAddress);
+            Engine.StartTaskAsync("task-1", "Quarterly report").Wait();
+            _clock.Advance(30);
+
+            _container.Resolve<IDayActivitySummaryService>().CrashSync("System Shutdown").Wait();
+
+            var work = InMemoryDb.DayActivitySummaryModels.Where(r => r.TaskId == "task-1" && r.UserComments == "Quarterly report").ToArray();
+            Assert.Equal(TimeSpan.FromMinutes(30).TotalMilliseconds, _server.Store.Records[InMemoryDb.UserContextAppEntity.UserId.Value][work[0].Id]["timeInMilliseconds"].GetValue<double>());
+            Assert.Equal(_clock.UtcNow, work[1].StartApplicationDateTimeEntity.RunningDateTime);
+            Assert.Null(work[1].EndApplicationDateTimeEntity);
+            Assert.True(InMemoryDb.TrackingInProgress);
+        }
+
+        [Fact]
+        public void ASpanThatClosesWhileASyncIsOutGoesWithTheNextSync()
+        {
+            LogInAndStart(_server.BaseAddress);
+            var main = _container.Resolve<ITrackerInteractiveViewModel>();
+            var databaseController = _container.Resolve<IDatabaseController>();
+            main.SwitchIntoPersonalMode();
+            _clock.Advance(3);
+
+            Task sync;
+            lock (_server.Store.Lock)
+            {
+                sync = databaseController.ForceSync(false);
+                main.SwithIntoWorkingModeFromPersonalMode();
+                WaitForTheQueue();
+            }
+
+            sync.Wait();
+            databaseController.ForceSync(false).Wait();
+            var stored = _server.Store.Records[InMemoryDb.UserContextAppEntity.UserId.Value][Spans(TrackerStatusEnum.Personal).Single().Id];
+            Assert.Equal(TimeSpan.FromMinutes(3).TotalMilliseconds, stored["timeInMilliseconds"].GetValue<double>());
+        }
+
+        [Fact]
         public void ABreakAcrossMidnightIsOneBreakOfTheDayItBegan()
         {
             var clock = new TestClock(new DateTime(2026, 12, 14, 22, 0, 0, DateTimeKind.Local));
@@ -215,7 +254,7 @@ namespace CydaRel.Tracker.Tests.Tracking
             Assert.Equal(("01:30:00", "00:30:00", "00:00:00"), (summary.TotalWorkTime, summary.TotalBreakTime, summary.TotalIdleTime));
 
             Tracking.LoadEventsDetails();
-            Assert.Equal(new[] { TrackerStatusEnum.Working, TrackerStatusEnum.Break, TrackerStatusEnum.Working },
+            Assert.Equal(new[] { TrackerStatusEnum.Working, TrackerStatusEnum.Break, TrackerStatusEnum.Working, TrackerStatusEnum.Working },
                 ((TimeEventsViewModel)_container.Resolve<ITimeEventsViewModel>()).Records.Select(r => r.TrackerStatus));
 
             Tracking.LoadSettings();
@@ -229,7 +268,7 @@ namespace CydaRel.Tracker.Tests.Tracking
             Tracking.LoadAppSummaryDetails();
             var rows = ((AppSummaryViewModel)_container.Resolve<IAppSummaryViewModel>()).Rows;
             var workRow = rows.Single(r => r.Name == "Working");
-            Assert.Equal("01:00:00", workRow.Duration);
+            Assert.Equal("01:30:00", workRow.Duration);
             Assert.True(workRow.IslevelTwoVisible);
             Assert.Equal("00:30:00", rows.Single(r => r.Name == "Break").Duration);
 
