@@ -107,6 +107,7 @@ namespace CydaRel.Tracker.Core.DatabaseComponent
                 StartApplicationDateTimeEntity = ApplicationDateTimeEntity.FromUtc(now),
                 BreakReasonId = openSpan.BreakReasonId,
                 UserComments = openSpan.UserComments,
+                BreakOptionResponses = openSpan.BreakOptionResponses,
                 TaskId = openSpan.TaskId
             });
         }

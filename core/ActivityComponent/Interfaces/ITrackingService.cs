@@ -28,10 +28,10 @@ namespace CydaRel.Tracker.Core.ActivityComponent.Interfaces
         Task StartTaskAsync(string taskId, string description);
 
         /// <summary>
-        /// Pauses work for a break, for the reason given if any; with a planned length, work
-        /// resumes by itself after it.
+        /// Pauses work for a break, for the reason given if any, with the answers to its questions;
+        /// with a planned length, work resumes by itself after it.
         /// </summary>
-        Task PauseAsync(TimeSpan? plannedResumeAfter, BreakReasonsModel breakReason = null, string userComments = null);
+        Task PauseAsync(TimeSpan? plannedResumeAfter, BreakReasonsModel breakReason = null, string userComments = null, IList<BreakOptionResponseModel> breakOptionResponses = null);
 
         Task FinishDayAsync();
         Task SwitchIntoPersonalModeAsync();

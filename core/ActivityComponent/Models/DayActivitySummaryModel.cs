@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
@@ -23,6 +24,9 @@ namespace CydaRel.Tracker.Core.ActivityComponent.Models
         public double? TimeInMilliseconds { get; set; }
         public Guid? BreakReasonId { get; set; }
         public string UserComments { get; set; }
+
+        /// <summary>The answers to the questions of the span's reason.</summary>
+        public List<BreakOptionResponseModel> BreakOptionResponses { get; set; }
 
         /// <summary>The Task Tracker task the work was for, if any.</summary>
         public string TaskId { get; set; }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using CydaRel.Tracker.Core.ConfigComponent.Models;
 
 namespace CydaRel.Tracker.Core.DatabaseComponent.DbEntities
 {
@@ -9,6 +11,7 @@ namespace CydaRel.Tracker.Core.DatabaseComponent.DbEntities
         public DateTime ApplicationEndTime { get; set; }
         public string UserComments { get; set; }
         public Guid? BreakReasonId { get; set; }
+        public List<BreakOptionResponseModel> BreakOptionResponses { get; set; }
 
         /// <summary>The span in local time, and its comment.</summary>
         public override string ToString()

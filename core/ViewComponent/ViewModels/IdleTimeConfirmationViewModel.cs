@@ -15,6 +15,7 @@ using CydaRel.Tracker.Core.DatabaseComponent.Interfaces;
 using CydaRel.Tracker.Core.DatabaseComponent.Models;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
+using Newtonsoft.Json;
 
 namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 {
@@ -99,7 +100,20 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         public IReadOnlyList<ComboTimeSpansModel> IdleEndTimes { get => _idleEndTimes; set => SetProperty(ref _idleEndTimes, value); }
         public string WorkDescription { get => _workDescription; set => SetProperty(ref _workDescription, value); }
         public string CompleteWorkingValidationMessage { get => _completeWorkingValidationMessage; set => SetProperty(ref _completeWorkingValidationMessage, value); }
-        public BreakReasonsModel SelectedBreakReason { get => _selectedBreakReason; set => SetProperty(ref _selectedBreakReason, value); }
+
+        /// <summary>The chosen reason; its questions, as the company's configuration gives them, are asked.</summary>
+        public BreakReasonsModel SelectedBreakReason
+        {
+            get => _selectedBreakReason;
+            set
+            {
+                if (SetProperty(ref _selectedBreakReason, value))
+                {
+                    CurrentBreakQuestions = new ObservableCollection<BreakQuestion>(QuestionsOf(value?.Id));
+                }
+            }
+        }
+
         public List<BreakOptionResponseModel> LocalBreakOptionResponseModel { get; } = new List<BreakOptionResponseModel>();
         public bool IsOtherOptionSelected { get => _isOtherOptionSelected; set => SetProperty(ref _isOtherOptionSelected, value); }
         public Guid OthersBreakReasonId => _inMemoryDb.TrackerConfigFromServer.OthersBreakReasonId;
@@ -139,10 +153,13 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         #region The prompt
 
-        /// <summary>Shows the prompt for the idle span that has just opened.</summary>
+        /// <summary>Shows the prompt for the idle span that has just opened, with nothing of the previous prompt.</summary>
         public void ShowIdlePrompt(DayActivitySummaryModel idleSpan)
         {
             _idleSpan = idleSpan;
+            IsUserClickedYes = false;
+            IsIdleActivitySplitsListVisible = false;
+            _taskWrapper.ExecuteFunctionInUiThread(nameof(ShowIdlePrompt), IdleActivitySplits.Clear);
             var settings = _inMemoryDb.TrackerConfigFromServer.InteractiveModeSettings;
             AbilityToSelectBreakReasons = settings.AbilityToSelectBreakReasons;
             AbilityToSplitAwayTime = settings.AbilityToSplitAwayTime;
@@ -203,14 +220,14 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 return;
             }
 
+            LocalBreakOptionResponseModel.Clear();
+            LocalBreakOptionResponseModel.AddRange(Answers());
             var pieces = IsIdleActivitySplitsListVisible ? SplitPieces() : WholeSpan();
             if (pieces == null)
             {
                 return;
             }
 
-            LocalBreakOptionResponseModel.Clear();
-            LocalBreakOptionResponseModel.AddRange(CurrentBreakQuestions.Select(q => new BreakOptionResponseModel { Question = q.Question, Answer = q.Answer }));
             _trackingService.ReplaceSpanAsync(_idleSpan, pieces).Wait();
             _idleSpan = null;
             _trackerInteractiveViewModel.IsIdleFullConfirmationVisible = false;
@@ -230,10 +247,11 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             var idleLog = IdleActivitySplits.Single();
             idleLog.BreakReasonId = SelectedBreakReason?.Id;
             idleLog.UserComments = WorkDescription;
+            idleLog.BreakOptionResponses = LocalBreakOptionResponseModel.ToList();
             return new List<DayActivitySummaryModel> { Piece(idleLog, _inMemoryDb.TrackerConfigFromServer.CanMarkIdleAsWorking && IsUserClickedYes) };
         }
 
-        /// <summary>A reason where reasons are chosen, text where it is needed, and every required question answered.</summary>
+        /// <summary>A reason where reasons are chosen, text where it is needed, and every required question of the reason answered.</summary>
         private bool ValidateWholeSpan()
         {
             if (AbilityToSelectBreakReasons && SelectedBreakReason == null)
@@ -244,7 +262,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             {
                 CompleteWorkingValidationMessage = "Please describe what you did.";
             }
-            else if (CurrentBreakQuestions.Any(q => q.IsRequired && string.IsNullOrWhiteSpace(q.Answer)))
+            else if (IsQuestionUnanswered(SelectedBreakReason?.Id, LocalBreakOptionResponseModel))
             {
                 CompleteWorkingValidationMessage = "Please answer the reason's questions.";
             }
@@ -263,6 +281,23 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             LocalBreakOptionResponseModel.Clear();
         }
 
+        private List<BreakOptionResponseModel> Answers()
+        {
+            return CurrentBreakQuestions.Select(q => new BreakOptionResponseModel { Question = q.Question, Answer = q.Answer }).ToList();
+        }
+
+        /// <summary>The questions the company's configuration gives for the reason.</summary>
+        private List<BreakQuestion> QuestionsOf(Guid? breakReasonId)
+        {
+            var questionJson = _inMemoryDb.TrackerConfigFromServer.BreakOptions.FirstOrDefault(b => b.Id == breakReasonId)?.QuestionJson;
+            return Utilities.TryCatchFunc(nameof(QuestionsOf), () => JsonConvert.DeserializeObject<List<BreakQuestion>>(questionJson ?? "[]"), null) ?? new List<BreakQuestion>();
+        }
+
+        private bool IsQuestionUnanswered(Guid? breakReasonId, IList<BreakOptionResponseModel> answers)
+        {
+            return QuestionsOf(breakReasonId).Any(q => q.IsRequired && string.IsNullOrWhiteSpace(answers?.FirstOrDefault(a => a.Question == q.Question)?.Answer));
+        }
+
         #endregion
 
         #region Split
@@ -273,19 +308,20 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             var length = toTime >= fromTime ? toTime - fromTime : toTime + TimeSpan.FromDays(1) - fromTime;
             var minutes = Enumerable.Range(0, (int)length.TotalMinutes + 1).Select(m => TimeSpan.FromMinutes(m)).ToList();
             IdleStartTimes = minutes.Select(m => TimeItem(fromTime + m)).ToList();
-            IdleEndTimes = minutes.Select(m => TimeItem(toTime - m)).ToList();
+            IdleEndTimes = minutes.Select(m => TimeItem(toTime + TimeSpan.FromDays(1) - m)).ToList();
         }
 
         /// <summary>
-        /// Carves the chosen times out of the piece they lie in: that part gets the chosen reason
-        /// and description, what is left before and after keeps the piece's own.
+        /// Carves the chosen times out of the piece they lie in: that part gets the chosen reason,
+        /// description and answers, what is left before and after keeps the piece's own. The view
+        /// gives the times back at millisecond precision.
         /// </summary>
         public void SplitWithSelectedTimings(IdleSplitInputModel idleSplitInputModel)
         {
-            var piece = IdleActivitySplits.FirstOrDefault(p => Local(p.ApplicationStartTime).TimeOfDay == idleSplitInputModel.ActualIdleStartTime
-                                                              && Local(p.ApplicationEndTime).TimeOfDay == idleSplitInputModel.ActualIdleEndTime);
-            var start = piece == null ? (DateTime?)null : OnOrAfter(piece.ApplicationStartTime, idleSplitInputModel.IdleStartTime);
-            var end = piece == null ? (DateTime?)null : OnOrAfter(piece.ApplicationStartTime, idleSplitInputModel.IdleEndTime);
+            var piece = IdleActivitySplits.FirstOrDefault(p => SameMillisecond(Local(p.ApplicationStartTime).TimeOfDay, idleSplitInputModel.ActualIdleStartTime)
+                                                              && SameMillisecond(Local(p.ApplicationEndTime).TimeOfDay, idleSplitInputModel.ActualIdleEndTime));
+            var start = piece == null ? (DateTime?)null : Moment(piece, idleSplitInputModel.IdleStartTime);
+            var end = piece == null ? (DateTime?)null : Moment(piece, idleSplitInputModel.IdleEndTime);
             if (piece == null || start >= end || end > piece.ApplicationEndTime)
             {
                 CompleteWorkingValidationMessage = "The split must lie inside the selected time and cannot be empty.";
@@ -296,9 +332,9 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             var index = IdleActivitySplits.IndexOf(piece);
             var carved = new List<ActivityLogAppEntity>
             {
-                new ActivityLogAppEntity { ApplicationStartTime = piece.ApplicationStartTime, ApplicationEndTime = start.Value, BreakReasonId = piece.BreakReasonId, UserComments = piece.UserComments },
-                new ActivityLogAppEntity { ApplicationStartTime = start.Value, ApplicationEndTime = end.Value, BreakReasonId = SelectedBreakReason?.Id, UserComments = WorkDescription },
-                new ActivityLogAppEntity { ApplicationStartTime = end.Value, ApplicationEndTime = piece.ApplicationEndTime, BreakReasonId = piece.BreakReasonId, UserComments = piece.UserComments }
+                new ActivityLogAppEntity { ApplicationStartTime = piece.ApplicationStartTime, ApplicationEndTime = start.Value, BreakReasonId = piece.BreakReasonId, UserComments = piece.UserComments, BreakOptionResponses = piece.BreakOptionResponses },
+                new ActivityLogAppEntity { ApplicationStartTime = start.Value, ApplicationEndTime = end.Value, BreakReasonId = SelectedBreakReason?.Id, UserComments = WorkDescription, BreakOptionResponses = Answers() },
+                new ActivityLogAppEntity { ApplicationStartTime = end.Value, ApplicationEndTime = piece.ApplicationEndTime, BreakReasonId = piece.BreakReasonId, UserComments = piece.UserComments, BreakOptionResponses = piece.BreakOptionResponses }
             }.Where(p => p.ApplicationEndTime > p.ApplicationStartTime).ToList();
             _taskWrapper.ExecuteFunctionInUiThread(nameof(SplitWithSelectedTimings), () =>
             {
@@ -331,7 +367,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             IdleConfirmationAsWorkingHandler?.Invoke(this, new IdleLogEventArgs { IdleLogActivity = idleLog });
         }
 
-        /// <summary>The pieces as records, when they cover the idle span exactly, in order, and each has its reason.</summary>
+        /// <summary>The pieces as records, when they cover the idle span exactly, in order, and each has its reason, its text for "Other" and its answers.</summary>
         private List<DayActivitySummaryModel> SplitPieces()
         {
             var pieces = IdleActivitySplits.OrderBy(p => p.ApplicationStartTime).ToList();
@@ -348,6 +384,18 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             if (AbilityToSelectBreakReasons && pieces.Any(p => p.BreakReasonId == null))
             {
                 CompleteWorkingValidationMessage = "Please give every piece a reason.";
+                return null;
+            }
+
+            if (pieces.Any(p => p.BreakReasonId == OthersBreakReasonId && string.IsNullOrWhiteSpace(p.UserComments)))
+            {
+                CompleteWorkingValidationMessage = "Please describe what you did.";
+                return null;
+            }
+
+            if (pieces.Any(p => IsQuestionUnanswered(p.BreakReasonId, p.BreakOptionResponses)))
+            {
+                CompleteWorkingValidationMessage = "Please answer the reason's questions.";
                 return null;
             }
 
@@ -375,6 +423,19 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             return DateTime.SpecifyKind(utc, DateTimeKind.Utc).ToLocalTime();
         }
 
+        /// <summary>The piece's own bound where the time lies within its millisecond, else the first moment on or after the piece's start with it.</summary>
+        private static DateTime Moment(ActivityLogAppEntity piece, TimeSpan timeOfDay)
+        {
+            return SameMillisecond(Local(piece.ApplicationStartTime).TimeOfDay, timeOfDay) ? piece.ApplicationStartTime
+                : SameMillisecond(Local(piece.ApplicationEndTime).TimeOfDay, timeOfDay) ? piece.ApplicationEndTime
+                : OnOrAfter(piece.ApplicationStartTime, timeOfDay);
+        }
+
+        private static bool SameMillisecond(TimeSpan first, TimeSpan second)
+        {
+            return first.Ticks / TimeSpan.TicksPerMillisecond == second.Ticks / TimeSpan.TicksPerMillisecond;
+        }
+
         /// <summary>The first moment on or after the piece's start with the given local time of day.</summary>
         private static DateTime OnOrAfter(DateTime pieceStartUtc, TimeSpan timeOfDay)
         {
@@ -393,7 +454,8 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 StartApplicationDateTimeEntity = ApplicationDateTimeEntity.FromUtc(log.ApplicationStartTime),
                 EndApplicationDateTimeEntity = ApplicationDateTimeEntity.FromUtc(log.ApplicationEndTime),
                 BreakReasonId = log.BreakReasonId,
-                UserComments = log.UserComments
+                UserComments = log.UserComments,
+                BreakOptionResponses = log.BreakOptionResponses
             };
         }
 

@@ -213,7 +213,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
             LocalBreakOptionResponseModel.Clear();
             LocalBreakOptionResponseModel.AddRange(CurrentBreakQuestions.Select(q => new BreakOptionResponseModel { Question = q.Question, Answer = q.Answer }));
-            _trackingService.PauseAsync(null, SelecetdBreakReason, UserTypedReason);
+            _trackingService.PauseAsync(null, SelecetdBreakReason, UserTypedReason, LocalBreakOptionResponseModel.ToList());
             AreBreakOptionsVisible = false;
             BreakOptionsResetHandler?.Invoke(this, EventArgs.Empty);
             SwitchToHomeViewEventHandler?.Invoke(this, EventArgs.Empty);

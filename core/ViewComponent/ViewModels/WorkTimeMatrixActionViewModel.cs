@@ -47,6 +47,9 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             trackingService.WorkMatrixRuleBroken += (s, ruleCategory) =>
             {
                 _ruleCategory = ruleCategory;
+                SelecetdBreakReason = null;
+                Comment = null;
+                ValidationMessage = null;
                 LoadBreakReasons();
                 IsVisible = true;
             };

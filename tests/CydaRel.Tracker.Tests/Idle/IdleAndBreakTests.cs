@@ -4,8 +4,10 @@ using System.Linq;
 using CydaRel.Tracker.Core.ActivityComponent;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.ActivityComponent.Models;
+using CydaRel.Tracker.Core.ApplicationCommands.Interfaces;
 using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
+using CydaRel.Tracker.Core.DatabaseComponent.Interfaces;
 using CydaRel.Tracker.Core.DatabaseComponent.Models;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces;
@@ -37,9 +39,9 @@ namespace CydaRel.Tracker.Tests.Idle
         private TrackingRepresentationViewModel Tracking => (TrackingRepresentationViewModel)_container.Resolve<ITrackingRepresentationViewModel>();
         private ActivityMonitorService Monitor => (ActivityMonitorService)_container.Resolve<IActivityMonitorService>();
 
-        private void StartAt(int hour, int minute)
+        private void StartAt(int hour, int minute, long ticks = 0)
         {
-            _clock = new TestClock(Monday.AddHours(hour).AddMinutes(minute));
+            _clock = new TestClock(Monday.AddHours(hour).AddMinutes(minute).AddTicks(ticks));
             _container = FakeWindowsServices.CreateContainer(new TestConfigManager { ServerBaseAddress = _server.BaseAddress }, _fake);
             _container.RegisterInstance<IApplicationDateTimeService>(_clock);
             _container.Resolve<ITrackingService>().Initialize();
@@ -61,6 +63,22 @@ namespace CydaRel.Tracker.Tests.Idle
 
             Monitor.Tick().Wait();
         }
+
+        /// <summary>The record as the stand-in holds it once synced.</summary>
+        private System.Text.Json.Nodes.JsonNode Stored(Guid recordId)
+        {
+            _container.Resolve<IDatabaseController>().ForceSync(false).Wait();
+            return _server.Store.Records[InMemoryDb.UserContextAppEntity.UserId.Value][recordId];
+        }
+
+        private void WaitForTheQueue() =>
+            _container.Resolve<ICydaRelCommandManager>("MainQueue").Enqueue("wait", () => System.Threading.Tasks.Task.CompletedTask).Wait();
+
+        /// <summary>What the split view makes of a time picked from a list: its "hh:mm" with the seconds and milliseconds of the bound.</summary>
+        private static TimeSpan FromList(ComboTimeSpansModel item, TimeSpan bound) =>
+            TimeSpan.ParseExact(item.DisplayText, @"hh\:mm", null) + TimeSpan.FromSeconds(bound.Seconds) + TimeSpan.FromMilliseconds(bound.Milliseconds);
+
+        private static TimeSpan LocalTimeOfDay(DateTime utc) => utc.ToLocalTime().TimeOfDay;
 
         /// <summary>Input at 9:07, idle prompt at 9:17, back at 9:30: the idle span is 9:07 to 9:30.</summary>
         private DayActivitySummaryModel IdleFromSevenToThirty()
@@ -113,10 +131,12 @@ namespace CydaRel.Tracker.Tests.Idle
 
             Idle.SubmitCommand.Execute(null);
             Assert.Equal("Please choose a reason.", Idle.CompleteWorkingValidationMessage);
-            Pick("Meeting");
+            // The split view picks the first reason as a copy without its questions.
+            var meeting = Idle.BreakReasonsCollection.Single();
+            Idle.SelectedBreakReason = new BreakReasonsModel { Id = meeting.Id, BreakReason = meeting.BreakReason };
             Idle.SubmitCommand.Execute(null);
             Assert.Equal("Please answer the reason's questions.", Idle.CompleteWorkingValidationMessage);
-            Idle.CurrentBreakQuestions[0].Answer = "Planning";
+            Idle.CurrentBreakQuestions.Single(q => q.Question == "Which meeting?").Answer = "Sprint review";
             Idle.WorkDescription = "Sprint planning";
             Idle.SubmitCommand.Execute(null);
 
@@ -125,6 +145,7 @@ namespace CydaRel.Tracker.Tests.Idle
             Assert.Equal(TrackerStatusEnum.Working, recorded.TrackerStatus);
             Assert.Equal(TimeSpan.FromMinutes(23).TotalMilliseconds, recorded.TimeInMilliseconds);
             Assert.Equal(("Sprint planning", new Guid("b0000000-0000-0000-0000-000000000002")), (recorded.UserComments, recorded.BreakReasonId.Value));
+            Assert.Equal("Sprint review", Stored(idle.Id)["breakOptionResponses"][0]["answer"].GetValue<string>());
 
             At(11);
             Idle.NotWorkingCommand.Execute(null);
@@ -166,6 +187,80 @@ namespace CydaRel.Tracker.Tests.Idle
             Assert.Equal(idle.Id, pieces[0].Id);
             Assert.Equal("Phone call", pieces[0].UserComments);
             Assert.DoesNotContain(InMemoryDb.DayActivitySummaryModels, r => r.TrackerStatus == TrackerStatusEnum.Idle);
+        }
+
+        [Fact]
+        public void ASecondPromptKeepsNothingOfTheFirst()
+        {
+            IdleFromSevenToThirty();
+            Idle.NotWorkingCommand.Execute(null);
+            Pick("Lunch");
+            Idle.SubmitCommand.Execute(null);
+
+            At(10);
+            At(5, withInput: true);
+            Idle.SubmitCommand.Execute(null);
+            Assert.Equal("Please say whether you were working.", Idle.CompleteWorkingValidationMessage);
+            Idle.NotWorkingCommand.Execute(null);
+            Pick("Lunch");
+            Idle.SubmitCommand.Execute(null);
+
+            var breaks = InMemoryDb.DayActivitySummaryModels.Where(r => r.TrackerStatus == TrackerStatusEnum.Break);
+            Assert.Equal(new[] { 23d, 15d }, breaks.Select(b => TimeSpan.FromMilliseconds(b.TimeInMilliseconds.Value).TotalMinutes));
+        }
+
+        [Fact]
+        public void ASplitPickedFromTheListsAcrossMidnightGivesExactlyThePiecesPicked()
+        {
+            // Idle from 23:44 to 00:24, both a fraction of a millisecond past the minute.
+            StartAt(23, 30, ticks: 6286);
+            At(14, withInput: true);
+            At(10);
+            At(30, withInput: true);
+            var idle = InMemoryDb.DayActivitySummaryModels.Single(r => r.TrackerStatus == TrackerStatusEnum.Idle);
+            Idle.NotWorkingCommand.Execute(null);
+            var (start, end) = (LocalTimeOfDay(idle.StartApplicationDateTimeEntity.RunningDateTime), LocalTimeOfDay(idle.EndApplicationDateTimeEntity.RunningDateTime));
+
+            Idle.SetFromAndToTimesComboItems(start, end);
+            var fiveToMidnight = Idle.IdleEndTimes.Single(i => i.DisplayText == "23:55");
+            Pick("Lunch");
+            Idle.SplitWithSelectedTimings(new IdleSplitInputModel { IdleStartTime = FromList(Idle.IdleStartTimes[0], start), IdleEndTime = FromList(fiveToMidnight, end), ActualIdleStartTime = start, ActualIdleEndTime = end });
+            Assert.Null(Idle.CompleteWorkingValidationMessage);
+
+            // The rest, picked from its own lists, as "Other": refused without text.
+            var rest = Idle.IdleActivitySplits[1];
+            var (restStart, restEnd) = (LocalTimeOfDay(rest.ApplicationStartTime), LocalTimeOfDay(rest.ApplicationEndTime));
+            Idle.SetFromAndToTimesComboItems(restStart, restEnd);
+            var split = new IdleSplitInputModel { IdleStartTime = FromList(Idle.IdleStartTimes[0], restStart), IdleEndTime = FromList(Idle.IdleEndTimes[0], restEnd), ActualIdleStartTime = restStart, ActualIdleEndTime = restEnd };
+            Pick("Other");
+            Idle.SplitWithSelectedTimings(split);
+            Idle.SubmitCommand.Execute(null);
+            Assert.Equal("Please describe what you did.", Idle.CompleteWorkingValidationMessage);
+            Idle.WorkDescription = "Bank errand";
+            Idle.SplitWithSelectedTimings(split);
+            Idle.SubmitCommand.Execute(null);
+
+            Assert.Null(Idle.CompleteWorkingValidationMessage);
+            var pieces = InMemoryDb.DayActivitySummaryModels.Where(r => r.BreakReasonId.HasValue).ToList();
+            Assert.Equal(new[] { "Lunch", "Other" }, pieces.Select(p => InMemoryDb.TrackerConfigFromServer.BreakOptions.Single(b => b.Id == p.BreakReasonId).BreakReason));
+            Assert.Equal(idle.StartApplicationDateTimeEntity.RunningDateTime, pieces[0].StartApplicationDateTimeEntity.RunningDateTime);
+            Assert.Equal(Monday.AddHours(23).AddMinutes(55).ToUniversalTime(), pieces[1].StartApplicationDateTimeEntity.RunningDateTime);
+            Assert.Equal((idle.EndApplicationDateTimeEntity.RunningDateTime, "Bank errand"), (pieces[1].EndApplicationDateTimeEntity.RunningDateTime, pieces[1].UserComments));
+        }
+
+        [Fact]
+        public void ABreakForAReasonWithAQuestionSendsItsAnswer()
+        {
+            StartAt(9, 0);
+            At(20);
+            Tracking.LongBreakCommand.Execute(null);
+            Tracking.SelecetdBreakReason = Tracking.BreakReasonsCollection.Single(b => b.BreakReason == "Meeting");
+            Tracking.CurrentBreakQuestions = new ObservableCollection<BreakQuestion>(JsonConvert.DeserializeObject<BreakQuestion[]>(Tracking.SelecetdBreakReason.QuestionJson));
+            Tracking.CurrentBreakQuestions[0].Answer = "1:1 with Bob";
+            Tracking.StartBreakCommand.Execute(null);
+
+            var breakSpan = InMemoryDb.DayActivitySummaryModels.Single(r => r.TrackerStatus == TrackerStatusEnum.Break);
+            Assert.Equal("1:1 with Bob", Stored(breakSpan.Id)["breakOptionResponses"][0]["answer"].GetValue<string>());
         }
 
         [Fact]
@@ -242,6 +337,30 @@ namespace CydaRel.Tracker.Tests.Idle
 
             Assert.False(matrix.IsVisible);
             Assert.Contains(InMemoryDb.TrackerEvents, e => e.EventMessage == "LateStart: Traffic - Road works");
+        }
+
+        [Fact]
+        public void ALateStartAfterAnEarlyFinishIsNotFiledWithTheEarlyFinishReason()
+        {
+            StartAt(9, 0);
+            var matrix = (WorkTimeMatrixActionViewModel)_container.Resolve<IWorkTimeMatrixActionViewModel>();
+            At(60);
+            Tracking.FinishCommand.Execute(null);
+            WaitForTheQueue();
+            matrix.SelecetdBreakReason = matrix.BreakReasonsCollection.Single();
+            matrix.Comment = "Appointment at 11";
+            matrix.SubmitCommand.Execute(null);
+
+            _clock.Advance(23 * 60 + 30);
+            Tracking.ResumeCommand.Execute(null);
+            WaitForTheQueue();
+            Assert.True(matrix.IsVisible);
+            Assert.Equal(new[] { "Traffic" }, matrix.BreakReasonsCollection.Select(r => r.Reason));
+            matrix.Comment = "Train was late";
+            matrix.SubmitCommand.Execute(null);
+
+            Assert.Equal("Please choose a reason and write a comment.", matrix.ValidationMessage);
+            Assert.DoesNotContain(InMemoryDb.TrackerEvents, e => e.EventMessage.StartsWith("LateStart"));
         }
     }
 }
