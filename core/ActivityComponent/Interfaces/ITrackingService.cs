@@ -18,7 +18,10 @@ namespace CydaRel.Tracker.Core.ActivityComponent.Interfaces
         /// <summary>Follows the user's activity and the screen lock, and starts the clock for planned resumes and syncs.</summary>
         void Initialize();
 
-        /// <summary>Starts tracking when the user context says so (or the company's rules force it).</summary>
+        /// <summary>Whether the user context says tracking starts by itself, or the company's rules force it.</summary>
+        bool IsAutoStartDue { get; }
+
+        /// <summary>Starts tracking when it is due to start by itself.</summary>
         Task AutoStartAsync();
 
         /// <summary>Starts or resumes work.</summary>

@@ -24,6 +24,12 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
 
         Task PauseAsync();
 
+        /// <summary>
+        /// Once the user's mode and token are loaded: in Task Tracker mode, the start-up conflict
+        /// check, then the automatic start, which claims the timer first; else the engine's own.
+        /// </summary>
+        Task AutoStartAsync();
+
         /// <summary>Starts the last task again, with its description.</summary>
         Task ResumeAsync();
 

@@ -95,7 +95,11 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
                 }
 
                 var ownerDevice = await _hubClient.GetOwnerDeviceAsync().ConfigureAwait(false);
-                if (ownerDevice != null && !await _multiDesktopConflictUiState.AskAsync(ownerDevice).ConfigureAwait(false))
+                if (ownerDevice != null && await _multiDesktopConflictUiState.AskAsync(ownerDevice).ConfigureAwait(false))
+                {
+                    await TakeOverAsync().ConfigureAwait(false);
+                }
+                else if (ownerDevice != null)
                 {
                     KeepRunningElsewhere(new RunningElsewhereInfo { NewDeviceName = ownerDevice, TakenOverUtc = DateTime.UtcNow });
                 }
@@ -189,6 +193,21 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
         public Task ResumeAsync()
         {
             return StartTaskAsync(_lastTask, _lastDescription);
+        }
+
+        public async Task AutoStartAsync()
+        {
+            if (!IsTaskTrackerModeOn)
+            {
+                await _trackingService.AutoStartAsync().ConfigureAwait(false);
+                return;
+            }
+
+            await CheckConflictAtStartupAsync().ConfigureAwait(false);
+            if (_trackingService.IsAutoStartDue && !TaskTrackerCaptureGate.IsTtCaptureSuppressed(_inMemoryDb) && await ClaimAsync().ConfigureAwait(false) == null)
+            {
+                await _trackingService.StartTrackingAsync().ConfigureAwait(false);
+            }
         }
 
         /// <summary>The desktop that runs the timer elsewhere, or null when this one may run it (also when the hub is out of reach).</summary>

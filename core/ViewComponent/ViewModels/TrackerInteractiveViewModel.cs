@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
+using CydaRel.Tracker.Core.ActivityComponent.TaskTracker;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.Constants;
 using CydaRel.Tracker.Core.Common.Interfaces;
@@ -35,6 +36,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         private readonly ITrackerServerClient _trackerServerClient;
         private readonly IUserContextRegistryService _userContextRegistryService;
         private readonly ITrackingService _trackingService;
+        private readonly ITaskTrackerService _taskTrackerService;
         private readonly IDatabaseController _databaseController;
         private readonly IDeviceContextService _deviceContextService;
         private readonly IHybridWorkService _hybridWorkService;
@@ -63,6 +65,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             ITrackerServerClient trackerServerClient,
             IUserContextRegistryService userContextRegistryService,
             ITrackingService trackingService,
+            ITaskTrackerService taskTrackerService,
             IDatabaseController databaseController,
             IDeviceContextService deviceContextService,
             IHybridWorkService hybridWorkService,
@@ -75,6 +78,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             OpenPlayStoreCommand = new RelayCommand(() => unityContainer.Resolve<IPlayStoreViewModel>().OpenPlayStore());
             OpenAppStoreCommand = new RelayCommand(() => unityContainer.Resolve<IPlayStoreViewModel>().OpenAppStore());
             _trackingService = trackingService;
+            _taskTrackerService = taskTrackerService;
             _databaseController = databaseController;
             _deviceContextService = deviceContextService;
             _hybridWorkService = hybridWorkService;
@@ -90,6 +94,10 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 if (e.PropertyName == nameof(IInMemoryDb.TrackerConfigFromServer))
                 {
                     RaisePropertyChanged(nameof(IsSubscriptionEndedVisible));
+                }
+                else if (e.PropertyName == nameof(IInMemoryDb.UserContextAppEntity))
+                {
+                    RaisePropertyChanged(nameof(BreakReminderSelectedIndex));
                 }
             };
             _databaseController.SyncFinished += (s, e) =>
@@ -148,11 +156,12 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             RaisePropertyChanged(nameof(IsSplashVisible));
 
             // The tracker always opens on its Home tab and starts tracking if the user context
-            // says so; the device and today's work place are reported for the user.
+            // says so (in Task Tracker mode, once the timer is claimed); the device and today's
+            // work place are reported for the user.
             if (screen == TrackerScreenEnum.Tracker)
             {
                 SwitchViewHandler?.Invoke(this, EventArgs.Empty);
-                _trackingService.AutoStartAsync();
+                _taskTrackerService.AutoStartAsync();
                 _taskWrapper.ExecuteAsyncFunctionInNewThread("Reporting the device", _deviceContextService.ReportDeviceContextAsync);
                 _hybridWorkService.LoadHybridWorkMode();
             }

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
+using CydaRel.Tracker.Core.ActivityComponent.TaskTracker;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
@@ -40,6 +41,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         public TrackingRepresentationViewModel(ITrackerInteractiveViewModel trackerInteractiveViewModel,
             ITrackingService trackingService,
+            ITaskTrackerService taskTrackerService,
             IInMemoryDb inMemoryDb,
             ITaskWrapper taskWrapper,
             IDayActivitySummaryViewModel dayActivitySummaryViewModel,
@@ -66,7 +68,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             LongBreakCommand = new RelayCommand(LongBreak);
             StartBreakCommand = new RelayCommand(StartBreak);
             FinishCommand = new RelayCommand(() => _trackingService.FinishDayAsync());
-            ResumeCommand = new RelayCommand(() => _trackingService.StartTrackingAsync());
+            ResumeCommand = new RelayCommand(() => _ = taskTrackerService.IsTaskTrackerModeOn ? taskTrackerService.ResumeAsync() : _trackingService.StartTrackingAsync());
 
             ((INotifyPropertyChanged)_inMemoryDb).PropertyChanged += (s, e) =>
             {

@@ -9,6 +9,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels
         event EventHandler SwitchViewHandler;
 
         bool IsLoginViewVisible { get; }
+        bool IsTrackerViewVisible { get; }
         bool IsWindowShouldBeDisplayedOnTop { get; set; }
         bool IsIdleFullConfirmationVisible { get; set; }
         bool IsHalfIdleTimeVisible { get; set; }

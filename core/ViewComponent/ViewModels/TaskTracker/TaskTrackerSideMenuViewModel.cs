@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Windows.Input;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
@@ -11,8 +12,10 @@ using CydaRel.Tracker.Core.ViewComponent.Models;
 namespace CydaRel.Tracker.Core.ViewComponent.ViewModels.TaskTracker
 {
     /// <summary>
-    /// The Task Tracker's side menu: the page that shows (each loaded as it is chosen), the help
-    /// and log-out menus, and the user's web pages. Mode 3 (tasks only) hides the tracking-data rows.
+    /// The Task Tracker's side menu: the page that shows (each loaded as it is chosen, the timer
+    /// page again when a user's tracker shows, the page on show again when tracking starts, pauses
+    /// or resumes), the help and log-out menus, and the user's web pages. Mode 3 (tasks only)
+    /// hides the tracking-data rows.
     /// </summary>
     public class TaskTrackerSideMenuViewModel : BindableBase, ITaskTrackerSideMenuViewModel
     {
@@ -46,8 +49,26 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels.TaskTracker
                 [TrackerPageEnum.Breaks] = userBreaksViewModel,
                 [TrackerPageEnum.AppSummary] = appSummaryViewModel
             };
+            ShowLogoutMenuCommand = new RelayCommand(() => IsLogoutMenuVisible = !IsLogoutMenuVisible);
+            LogoutCommand = new RelayCommand(() =>
+            {
+                CloseMenus();
+                _trackerInteractiveViewModel.LogoutCommandHandler();
+            });
+            ((INotifyPropertyChanged)_trackerInteractiveViewModel).PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(ITrackerInteractiveViewModel.IsTrackerViewVisible) && _trackerInteractiveViewModel.IsTrackerViewVisible)
+                {
+                    TimerSelectedCommandHandler();
+                }
+            };
             ((INotifyPropertyChanged)_inMemoryDb).PropertyChanged += (s, e) =>
             {
+                if (e.PropertyName == nameof(IInMemoryDb.TrackingInProgress) && _pages.TryGetValue(_currentPage, out var shownPage))
+                {
+                    _taskWrapper.ExecuteAsyncFunctionInNewThread("Reloading the " + _currentPage + " page", shownPage.LoadAsync);
+                }
+
                 if (e.PropertyName != nameof(IInMemoryDb.TrackerConfigFromServer))
                 {
                     return;
@@ -66,6 +87,8 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels.TaskTracker
         public bool IsTrackingDataNavVisible => _inMemoryDb.TrackerConfigFromServer.TrackerSettings.TaskTrackerMode != 3;
         public bool IsHelpMenuVisible { get => _isHelpMenuVisible; set => SetProperty(ref _isHelpMenuVisible, value); }
         public bool IsLogoutMenuVisible { get => _isLogoutMenuVisible; set => SetProperty(ref _isLogoutMenuVisible, value); }
+        public ICommand ShowLogoutMenuCommand { get; }
+        public ICommand LogoutCommand { get; }
         public TrackerPageEnum CurrentPage => _currentPage;
         public bool IsTimerPageVisible => _currentPage == TrackerPageEnum.Timer;
         public bool IsActivityPageVisible => _currentPage == TrackerPageEnum.Activity;
