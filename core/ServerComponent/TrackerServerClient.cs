@@ -11,6 +11,7 @@ using CydaRel.Tracker.Core.Common.ConfigManager;
 using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Models;
 using Newtonsoft.Json;
@@ -35,11 +36,13 @@ namespace CydaRel.Tracker.Core.ServerComponent
         private readonly HttpClient _httpClient;
         private readonly IInMemoryDb _inMemoryDb;
         private readonly IApplicationDateTimeService _applicationDateTimeService;
+        private readonly IUserContextRegistryService _userContextRegistryService;
         private readonly ILoggingManager _loggingManager;
 
         public TrackerServerClient(IConfigManager configManager, IInMemoryDb inMemoryDb,
-            IApplicationDateTimeService applicationDateTimeService, ILoggingManager loggingManager)
+            IApplicationDateTimeService applicationDateTimeService, IUserContextRegistryService userContextRegistryService, ILoggingManager loggingManager)
         {
+            _userContextRegistryService = userContextRegistryService;
             _httpClient = new HttpClient { BaseAddress = new Uri(configManager.ServerBaseAddress), Timeout = TimeSpan.FromSeconds(30) };
             _inMemoryDb = inMemoryDb;
             _applicationDateTimeService = applicationDateTimeService;
@@ -145,8 +148,12 @@ namespace CydaRel.Tracker.Core.ServerComponent
             return _inMemoryDb.UserContextAppEntity.BearerToken;
         }
 
+        /// <summary>The configuration, and with the saved user context what it says of the subscription, for a start that cannot load it.</summary>
         private void KeepTrackerConfig(TrackerConfigResponseModel response)
         {
+            var userContext = _inMemoryDb.UserContextAppEntity;
+            userContext.IsSubscriptionEnded = response.TrackerConfig.IsSubscriptionEnded;
+            _userContextRegistryService.SaveUserContextToRegistry(userContext, nameof(userContext.IsSubscriptionEnded));
             _inMemoryDb.TrackerConfigFromServer = response.TrackerConfig;
             _applicationDateTimeService.SetServerUtcDateTime(response.ServerUtcNow);
         }

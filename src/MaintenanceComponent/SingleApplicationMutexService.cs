@@ -60,6 +60,9 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
             // The Interlocked.Exchange guard above makes only the first call on this instance run
             // the rest, even when calls race on different threads.
             _loggingManager.Enter();
+            // Both lock files live in the product folder, which a start from the build folder
+            // finds missing.
+            Utilities.TryCatch("Creating the product folder", () => _ioWrapper.CreateDirectoryRecursively(_cydaRelDerivedConstantsProvider.CydaRelProductBaseFolder));
             // Runs before the lock check, so a duplicate launch also starts the AOS loop on
             // another thread before that process kills itself.
             EnsureAosIsRunning();

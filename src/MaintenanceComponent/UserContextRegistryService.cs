@@ -194,6 +194,11 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                             userContextRegistryStorageKey.SetValue("RunningElsewhereInfoJson", userContextAppEntity.RunningElsewhereInfoJson ?? string.Empty);
                             _loggingManager.Info($"Saving User context: {nameOfPropertyToUpdate} => RunningElsewhereInfoJson(len={userContextAppEntity.RunningElsewhereInfoJson?.Length ?? 0})");
                         }
+                        if (string.IsNullOrWhiteSpace(nameOfPropertyToUpdate) || nameOfPropertyToUpdate == "IsSubscriptionEnded")
+                        {
+                            userContextRegistryStorageKey.SetValue("IsSubscriptionEnded", userContextAppEntity.IsSubscriptionEnded);
+                            _loggingManager.Info($"Saving User context: {nameOfPropertyToUpdate} => {userContextAppEntity.IsSubscriptionEnded}");
+                        }
                         userContextRegistryStorageKey.Close();
                         userContextAppEntity.IsDirty = false;
 
@@ -262,6 +267,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                          var runningElsewhereInfoJson = (string)userContextRegistryStorageKey.GetValue("RunningElsewhereInfoJson");
                          var ettBasePath = (string)userContextRegistryStorageKey.GetValue("EttBasePath");
                          var ettAgentSharedKey = (string)userContextRegistryStorageKey.GetValue("EttAgentSharedKey");
+                         var isSubscriptionEnded = userContextRegistryStorageKey.GetValue("IsSubscriptionEnded");
                          var offsetMinutes = 0;
                          if (offset != null)
                          {
@@ -314,6 +320,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                              userContextFromRegistryEntity.EttBasePath = ettBasePath;
                          if (!string.IsNullOrWhiteSpace(ettAgentSharedKey))
                              userContextFromRegistryEntity.EttAgentSharedKey = ettAgentSharedKey;
+                         userContextFromRegistryEntity.IsSubscriptionEnded = (string)isSubscriptionEnded == "True";
                          return userContextFromRegistryEntity;
 
                      }

@@ -1,5 +1,6 @@
 // Part of the back-end stand-in (see Program.cs): the Task Tracker's tasks, their projects and
 // activities, and where the user works today.
+using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 
 namespace CydaRel.Tracker.ServerStub
@@ -62,14 +63,20 @@ namespace CydaRel.Tracker.ServerStub
                 return Results.Ok();
             }));
 
-            // A feed is the folder releases/<channel> beside the stand-in; without one it lists no release.
+            // A feed is the folder stubs/Server/releases/<channel>, every file of it; without one it lists no release.
             app.MapGet("/releases/{channel}/{file}", (string channel, string file) =>
             {
-                var path = Path.Combine(AppContext.BaseDirectory, "releases", Path.GetFileName(channel), Path.GetFileName(file));
+                var path = Path.Combine(ReleasesFolder(), Path.GetFileName(channel), Path.GetFileName(file));
                 if (File.Exists(path))
                     return Results.File(path);
                 return file == "releases.json" ? Results.Text("[]", "application/json") : Results.NotFound();
             });
+        }
+
+        /// <summary>The releases folder beside this source file, as the README names it, wherever the stand-in runs from.</summary>
+        private static string ReleasesFolder([CallerFilePath] string sourceFile = null)
+        {
+            return Path.Combine(Path.GetDirectoryName(sourceFile), "releases");
         }
 
         /// <summary>Runs the endpoint under the store's lock for a user logged in to a company.</summary>

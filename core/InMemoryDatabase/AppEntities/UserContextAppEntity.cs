@@ -39,6 +39,7 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase.AppEntities
         private string _ettBasePath;
         private string _ettAgentSharedKey;
         private string _runningElsewhereInfoJson;
+        private bool _isSubscriptionEnded;
 
         #endregion
 
@@ -72,6 +73,9 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase.AppEntities
         public string EttBasePath { get => _ettBasePath; set => Set(ref _ettBasePath, value); }
         public string EttAgentSharedKey { get => _ettAgentSharedKey; set => Set(ref _ettAgentSharedKey, value); }
         public string RunningElsewhereInfoJson { get => _runningElsewhereInfoJson; set => Set(ref _runningElsewhereInfoJson, value); }
+
+        /// <summary>What the last configuration that came said of the company's subscription.</summary>
+        public bool IsSubscriptionEnded { get => _isSubscriptionEnded; set => Set(ref _isSubscriptionEnded, value); }
 
         /// <summary>True while a change has not been written to storage.</summary>
         public bool IsDirty { get; set; }

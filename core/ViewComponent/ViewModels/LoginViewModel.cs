@@ -139,6 +139,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 userContext.EmailId = Email.Trim();
                 userContext.UserPassword = Password;
                 userContext.IsUserLoggedOut = false;
+                userContext.IsSubscriptionEnded = _inMemoryDb.TrackerConfigFromServer.IsSubscriptionEnded;
                 _inMemoryDb.UserContextAppEntity = userContext;
                 _userContextRegistryService.SaveUserContextToRegistry(userContext, null);
 

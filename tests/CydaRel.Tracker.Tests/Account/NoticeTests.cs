@@ -2,10 +2,12 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.ApplicationComponent;
 using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
+using CydaRel.Tracker.Core.ServerComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Core.ViewComponent.ViewModels;
 using Unity;
@@ -58,12 +60,39 @@ namespace CydaRel.Tracker.Tests.Account
         }
 
         [Fact]
+        public void AnEndedSubscriptionStopsTrackingWhenItsConfigurationComesAndKeepsAnOfflineStartStopped()
+        {
+            var port = FreePort();
+            var configManager = new TestConfigManager { ServerBaseAddress = $"http://127.0.0.1:{port}/" };
+            IInMemoryDb db;
+            using (var server = new StandInServer(port))
+            {
+                var container = LoggedIn(configManager, "ada@contoso.test", "Secret#1");
+                container.Resolve<ITrackingService>().Initialize();
+                var login = (LoginViewModel)container.Resolve<ILoginViewModel>();
+                login.CompanyLogin(login.Companies.First(c => c.Name == "Contoso"));
+                db = container.Resolve<IInMemoryDb>();
+                Assert.True(db.TrackingInProgress);
+
+                server.Store.Companies.First(c => c.Name == "Contoso").TrackerConfig["isSubscriptionEnded"] = true;
+                container.Resolve<ITrackerServerClient>().LoadTrackerConfigAsync().Wait();
+                Assert.False(db.TrackingInProgress);
+                ((TrackingRepresentationViewModel)container.Resolve<ITrackingRepresentationViewModel>()).ResumeCommand.Execute(null);
+                Assert.False(db.TrackingInProgress);
+            }
+
+            // The next start, with the server out of reach.
+            var restarted = FakeWindowsServices.CreateContainer(configManager, new FakeWindowsServices());
+            restarted.Resolve<IApplicationController>().Initialize().Wait();
+            Assert.True(((TrackerInteractiveViewModel)restarted.Resolve<ITrackerInteractiveViewModel>()).IsInternetAlertVisible);
+            Assert.False(restarted.Resolve<IInMemoryDb>().TrackingInProgress);
+            Assert.Empty(restarted.Resolve<IInMemoryDb>().DayActivitySummaryModels);
+        }
+
+        [Fact]
         public void TheOfflineAlertClearsWhenTheStandInAnswersAgain()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = FreePort();
             var configManager = new TestConfigManager { ServerBaseAddress = $"http://127.0.0.1:{port}/" };
             var container = FakeWindowsServices.CreateContainer(configManager, new FakeWindowsServices());
             container.Resolve<IUserContextRegistryService>().SaveUserContextToRegistry(
@@ -78,6 +107,15 @@ namespace CydaRel.Tracker.Tests.Account
             }
 
             Assert.False(main.IsInternetAlertVisible);
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
     }
 }

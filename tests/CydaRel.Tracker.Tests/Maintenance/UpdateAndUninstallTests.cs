@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.Constants;
@@ -17,16 +18,18 @@ namespace CydaRel.Tracker.Tests.Maintenance
     {
         private static readonly Version Running = UpdateManager.CurrentVersion;
 
-        /// <summary>A feed folder with one release of the given version, whose package holds a readme.</summary>
-        private static string FeedWith(Version version)
+        /// <summary>A feed folder (a new one unless given) with one release of the given version, whose package holds a readme.</summary>
+        private static string FeedWith(Version version, string folder = null)
         {
-            var feed = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "feed-" + Guid.NewGuid().ToString("N"))).FullName;
+            var feed = Directory.CreateDirectory(folder ?? Path.Combine(Path.GetTempPath(), "feed-" + Guid.NewGuid().ToString("N"))).FullName;
             var content = Directory.CreateDirectory(Path.Combine(feed, "content")).FullName;
             File.WriteAllText(Path.Combine(content, "readme.txt"), "version " + version);
             ZipFile.CreateFromDirectory(content, Path.Combine(feed, $"app-{version}.zip"));
             File.WriteAllText(Path.Combine(feed, "releases.json"), $"[{{\"version\":\"{version}\",\"packageFile\":\"app-{version}.zip\"}}]");
             return feed;
         }
+
+        private static string ThisFolder([CallerFilePath] string thisFile = null) => Path.GetDirectoryName(thisFile);
 
         private static string InstallFolder(Version version) => Path.Combine(UpdateManager.InstallRoot, "app-" + version);
 
@@ -56,6 +59,29 @@ namespace CydaRel.Tracker.Tests.Maintenance
             }
             finally
             {
+                Directory.Delete(InstallFolder(newer), true);
+            }
+        }
+
+        [Fact]
+        public void APackageInTheStandInsFeedFolderIsInstalledFromTheRunningStandIn()
+        {
+            var newer = new Version(Running.Major + 3, 0, 0, 0);
+            var channel = "test-" + Guid.NewGuid().ToString("N");
+            var feed = FeedWith(newer, Path.Combine(ThisFolder(), "..", "..", "..", "stubs", "Server", "releases", channel));
+            try
+            {
+                using (var server = new StandInServer())
+                using (var manager = new UpdateManager(server.BaseAddress + "releases/" + channel))
+                {
+                    Assert.Equal(newer.ToString(), manager.UpdateApp().Result.Version);
+                }
+
+                Assert.Equal("version " + newer, File.ReadAllText(Path.Combine(InstallFolder(newer), "readme.txt")));
+            }
+            finally
+            {
+                Directory.Delete(feed, true);
                 Directory.Delete(InstallFolder(newer), true);
             }
         }

@@ -9,6 +9,7 @@ using CydaRel.Tracker.Core.ActivityComponent.TaskTracker.Models;
 using CydaRel.Tracker.Core.ApplicationComponent;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Ett;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Core.ViewComponent.Services;
@@ -147,7 +148,7 @@ namespace CydaRel.Tracker.Tests.TaskTracker
             var conflict = home.Resolve<IMultiDesktopConflictUiState>();
             SpinWait.SpinUntil(() => conflict.IsVisible, 5000);
             conflict.Complete(false);
-            SpinWait.SpinUntil(() => home.Resolve<IInMemoryDb>().UserContextAppEntity.RunningElsewhereInfoJson != null, 5000);
+            SpinWait.SpinUntil(() => home.Resolve<IUserContextRegistryService>().GetUserContextFromRegistry()?.RunningElsewhereInfoJson != null, 5000);
 
             // The next start of HOME-PC: the same saved login, asked once its mode and token are loaded.
             var restarted = Started("HOME-PC", homeConfig);
