@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
@@ -32,6 +34,16 @@ namespace CydaRel.Tracker.Tests
         public TestConfigManager CreateConfigManager()
         {
             return new TestConfigManager { ServerBaseAddress = BaseAddress };
+        }
+
+        /// <summary>A loopback port nothing listens on, for a server started or stopped on it later.</summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public void Dispose()

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.ApplicationComponent;
 using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
@@ -62,7 +60,7 @@ namespace CydaRel.Tracker.Tests.Account
         [Fact]
         public void AnEndedSubscriptionStopsTrackingWhenItsConfigurationComesAndKeepsAnOfflineStartStopped()
         {
-            var port = FreePort();
+            var port = StandInServer.FreePort();
             var configManager = new TestConfigManager { ServerBaseAddress = $"http://127.0.0.1:{port}/" };
             IInMemoryDb db;
             using (var server = new StandInServer(port))
@@ -92,7 +90,7 @@ namespace CydaRel.Tracker.Tests.Account
         [Fact]
         public void TheOfflineAlertClearsWhenTheStandInAnswersAgain()
         {
-            var port = FreePort();
+            var port = StandInServer.FreePort();
             var configManager = new TestConfigManager { ServerBaseAddress = $"http://127.0.0.1:{port}/" };
             var container = FakeWindowsServices.CreateContainer(configManager, new FakeWindowsServices());
             container.Resolve<IUserContextRegistryService>().SaveUserContextToRegistry(
@@ -107,15 +105,6 @@ namespace CydaRel.Tracker.Tests.Account
             }
 
             Assert.False(main.IsInternetAlertVisible);
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }

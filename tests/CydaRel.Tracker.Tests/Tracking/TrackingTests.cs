@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using CydaRel.Tracker.Core.ActivityComponent;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
@@ -154,7 +152,7 @@ namespace CydaRel.Tracker.Tests.Tracking
         [Fact]
         public void WhatFailsToSyncOfflineIsSentByTheNextSync()
         {
-            var port = FreePort();
+            var port = StandInServer.FreePort();
             var server = new StandInServer(port);
             LogInAndStart(server.BaseAddress);
             _clock.Advance(30);
@@ -274,15 +272,6 @@ namespace CydaRel.Tracker.Tests.Tracking
 
             Tracking.LoadMoreOptions();
             Assert.Equal(TrackerPageEnum.MoreOptions, main.CurrentPage);
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }
