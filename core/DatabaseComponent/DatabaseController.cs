@@ -44,12 +44,8 @@ namespace CydaRel.Tracker.Core.DatabaseComponent
             await _syncLock.WaitAsync().ConfigureAwait(false);
             try
             {
-                if (force)
-                {
-                    CutOpenSpan();
-                }
-
-                var records = _inMemoryDb.DayActivitySummaryModels.Where(r => !r.IsSynced).ToList();
+                var openSpan = force ? _inMemoryDb.DayActivitySummaryModels.LastOrDefault(r => r.EndApplicationDateTimeEntity == null) : null;
+                var records = _inMemoryDb.DayActivitySummaryModels.Where(r => !r.IsSynced || r == openSpan).ToList();
                 var trackerEvents = _inMemoryDb.TrackerEvents.Where(e => !e.IsSynced).ToList();
                 if (!force && records.Count == 0 && trackerEvents.Count == 0)
                 {
@@ -64,7 +60,7 @@ namespace CydaRel.Tracker.Core.DatabaseComponent
 
                 _loggingManager.Info($"Syncing {records.Count} records and {trackerEvents.Count} events.");
                 var takenRecords = records.Select(JsonConvert.SerializeObject).ToList();
-                await _trackerServerClient.SyncAsync(records, trackerEvents).ConfigureAwait(false);
+                await _trackerServerClient.SyncAsync(records.Select(r => r == openSpan ? ClosedNow(r) : r).ToList(), trackerEvents).ConfigureAwait(false);
                 records.Where((r, i) => JsonConvert.SerializeObject(r) == takenRecords[i]).ToList().ForEach(r => r.IsSynced = true);
                 trackerEvents.ForEach(e => e.IsSynced = true);
                 IsLastSyncFailed = false;
@@ -84,32 +80,16 @@ namespace CydaRel.Tracker.Core.DatabaseComponent
         }
 
         /// <summary>
-        /// A forced sync may be the last: the open span is closed now, so that it goes with its
-        /// length, and the same span goes on from this moment.
+        /// A forced sync may be the last: the open span goes as if it closed now, with its length,
+        /// and stays open here, to be sent again when it really closes.
         /// </summary>
-        private void CutOpenSpan()
+        private DayActivitySummaryModel ClosedNow(DayActivitySummaryModel openSpan)
         {
-            var openSpan = _inMemoryDb.DayActivitySummaryModels.LastOrDefault(r => r.EndApplicationDateTimeEntity == null);
-            if (openSpan == null)
-            {
-                return;
-            }
-
             var now = _applicationDateTimeService.GetCurrentUtcDateTime();
-            openSpan.EndApplicationDateTimeEntity = ApplicationDateTimeEntity.FromUtc(now);
-            openSpan.TimeInMilliseconds = (now - openSpan.StartApplicationDateTimeEntity.RunningDateTime).TotalMilliseconds;
-            openSpan.IsSynced = false;
-            _inMemoryDb.DayActivitySummaryModels.Add(new DayActivitySummaryModel
-            {
-                UserId = openSpan.UserId,
-                TimeSheetDate = openSpan.TimeSheetDate,
-                TrackerStatus = openSpan.TrackerStatus,
-                StartApplicationDateTimeEntity = ApplicationDateTimeEntity.FromUtc(now),
-                BreakReasonId = openSpan.BreakReasonId,
-                UserComments = openSpan.UserComments,
-                BreakOptionResponses = openSpan.BreakOptionResponses,
-                TaskId = openSpan.TaskId
-            });
+            var span = JsonConvert.DeserializeObject<DayActivitySummaryModel>(JsonConvert.SerializeObject(openSpan));
+            span.EndApplicationDateTimeEntity = ApplicationDateTimeEntity.FromUtc(now);
+            span.TimeInMilliseconds = (now - span.StartApplicationDateTimeEntity.RunningDateTime).TotalMilliseconds;
+            return span;
         }
     }
 }

@@ -232,8 +232,9 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                     try
                     {
                         _loggingManager.Info("Calling mgr.UpdateApp()");
-                        // Pending data is pushed to the server before the install so nothing is
-                        // lost by the restart; a sync failure is logged and the update goes on.
+                        // Pending data is pushed to the server before the install, and again with
+                        // the update's event before the restart, so nothing is lost by the
+                        // restart; a sync failure is logged and the update goes on.
                         if (!byPassForceSync)
                         {
                             try
@@ -267,6 +268,13 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                                 // which at this point still holds the running build's version.
                                 _applicationEventsService.PushATrackerEvent(
                                 $"CydaRel (v-{_inMemoryDb.DeviceContextAppEntity.TrackerVersion}) Updated to Latest Version", currentUtcAppDate);
+                                if (!byPassForceSync)
+                                {
+                                    await ApplicationUnityConfig.UnityContainer
+                                        .Resolve<IDatabaseController>()
+                                        .ForceSync(true)
+                                        .ConfigureAwait(false);
+                                }
                             }
                             catch (Exception innerEx)
                             {
@@ -353,6 +361,13 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                                 var currentUtcAppDate = _applicationDateTimeService.GetCurrentUtcDateTime();
                                 _applicationEventsService.PushATrackerEvent(
                                 $"CydaRel (v-{_inMemoryDb.DeviceContextAppEntity.TrackerVersion}) Updated to Latest Version", currentUtcAppDate);
+                                if (!byPassForceSync)
+                                {
+                                    await ApplicationUnityConfig.UnityContainer
+                                        .Resolve<IDatabaseController>()
+                                        .ForceSync(true)
+                                        .ConfigureAwait(false);
+                                }
                             }
                             catch (Exception innerEx)
                             {

@@ -155,6 +155,30 @@ namespace CydaRel.Tracker.Tests.Idle
         }
 
         [Fact]
+        public void AForcedSyncWhileThePromptIsUpLeavesAllTheTimeAwayToTheAnswer()
+        {
+            StartAt(9, 0);
+            At(7, withInput: true);
+            At(10);
+            var idle = InMemoryDb.DayActivitySummaryModels.Single(r => r.TrackerStatus == TrackerStatusEnum.Idle);
+            At(10);
+            _container.Resolve<IDatabaseController>().ForceSync(true).Wait();
+            Assert.Equal(TimeSpan.FromMinutes(20).TotalMilliseconds, Stored(idle.Id)["timeInMilliseconds"].GetValue<double>());
+            At(10, withInput: true);
+
+            Idle.WorkingCommand.Execute(null);
+            Pick("Meeting");
+            Idle.CurrentBreakQuestions.Single().Answer = "Sprint review";
+            Idle.WorkDescription = "Sprint planning";
+            Idle.SubmitCommand.Execute(null);
+
+            Assert.Equal(TimeSpan.FromMinutes(30).TotalMilliseconds, InMemoryDb.DayActivitySummaryModels.Single(r => r.Id == idle.Id).TimeInMilliseconds);
+            Assert.Equal("Working", Stored(idle.Id)["trackerStatus"].GetValue<string>());
+            var stored = _server.Store.Records[InMemoryDb.UserContextAppEntity.UserId.Value];
+            Assert.DoesNotContain(InMemoryDb.DayActivitySummaryModels, r => stored[r.Id]["trackerStatus"].GetValue<string>() == "Idle");
+        }
+
+        [Fact]
         public void AnIdleSpanSplitIntoPiecesRecordsEachPieceButABadSplitIsRefused()
         {
             var idle = IdleFromSevenToThirty();

@@ -184,10 +184,9 @@ namespace CydaRel.Tracker.Tests.Tracking
 
             _container.Resolve<IDayActivitySummaryService>().CrashSync("System Shutdown").Wait();
 
-            var work = InMemoryDb.DayActivitySummaryModels.Where(r => r.TaskId == "task-1" && r.UserComments == "Quarterly report").ToArray();
-            Assert.Equal(TimeSpan.FromMinutes(30).TotalMilliseconds, _server.Store.Records[InMemoryDb.UserContextAppEntity.UserId.Value][work[0].Id]["timeInMilliseconds"].GetValue<double>());
-            Assert.Equal(_clock.UtcNow, work[1].StartApplicationDateTimeEntity.RunningDateTime);
-            Assert.Null(work[1].EndApplicationDateTimeEntity);
+            var work = InMemoryDb.DayActivitySummaryModels.Single(r => r.TaskId == "task-1" && r.UserComments == "Quarterly report");
+            Assert.Equal(TimeSpan.FromMinutes(30).TotalMilliseconds, _server.Store.Records[InMemoryDb.UserContextAppEntity.UserId.Value][work.Id]["timeInMilliseconds"].GetValue<double>());
+            Assert.Null(work.EndApplicationDateTimeEntity);
             Assert.True(InMemoryDb.TrackingInProgress);
         }
 
@@ -252,7 +251,7 @@ namespace CydaRel.Tracker.Tests.Tracking
             Assert.Equal(("01:30:00", "00:30:00", "00:00:00"), (summary.TotalWorkTime, summary.TotalBreakTime, summary.TotalIdleTime));
 
             Tracking.LoadEventsDetails();
-            Assert.Equal(new[] { TrackerStatusEnum.Working, TrackerStatusEnum.Break, TrackerStatusEnum.Working, TrackerStatusEnum.Working },
+            Assert.Equal(new[] { TrackerStatusEnum.Working, TrackerStatusEnum.Break, TrackerStatusEnum.Working },
                 ((TimeEventsViewModel)_container.Resolve<ITimeEventsViewModel>()).Records.Select(r => r.TrackerStatus));
 
             Tracking.LoadSettings();
