@@ -33,6 +33,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                 {
                     var version = FileVersionInfo.GetVersionInfo(registryVersion.ToString()).FileVersion;
                     _loggingManager.Info("Got chrome version - "+version);
+                    _loggingManager.Exit();
                     return version;
                 }
 
@@ -49,6 +50,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                         // FileVersion.
                         var version=FileVersionInfo.GetVersionInfo(chromePath).ProductVersion;
                         _loggingManager.Info("Got chrome version - "+version);
+                        _loggingManager.Exit();
                         return version;
                     }
                 }
@@ -73,6 +75,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                 {
                     var version = FileVersionInfo.GetVersionInfo(registryVersion.ToString()).FileVersion;
                     _loggingManager.Info("Got firefox version - "+version);
+                    _loggingManager.Exit();
                     return version;
                 }
             }
@@ -92,7 +95,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                 _loggingManager.Enter();
                 var version = string.Empty;
                 // Scans installed package names for the Edge package.
-                var packageKey = Registry.ClassesRoot.OpenSubKey(@"Local Settings\Software\Microsoft\Windows\CurrentVersion\AppModel\PackageRepository\Packages");
+                using var packageKey = Registry.ClassesRoot.OpenSubKey(@"Local Settings\Software\Microsoft\Windows\CurrentVersion\AppModel\PackageRepository\Packages");
                 if (packageKey != null)
                 {
                     foreach (var subkeyName in packageKey.GetSubKeyNames())
@@ -111,6 +114,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                     }
                 }
                 _loggingManager.Info("Got edge version - "+version);
+                _loggingManager.Exit();
                 // Returns an empty string, not "Not found", when the key is missing or no package
                 // matches.
                 return version;

@@ -58,6 +58,8 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                 var tmpFile = Path.GetTempFileName();
                 _loggingManager.Info("Found temp path as " + tmpFile);
 
+                // The empty file that reserved the name goes; the copy takes that name as an .exe.
+                File.Delete(tmpFile);
                 tmpFile = Path.ChangeExtension(tmpFile, ".exe");
                 _ioWrapper.FileCopy(uninstallExeFullPath, tmpFile);
                 _loggingManager.Info("file copied to " + tmpFile);

@@ -77,10 +77,11 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                 stringBuilder.AppendLine("Displaying operating system info....\n");
                 stringBuilder.AppendLine("Host name : " + Dns.GetHostName());
                 stringBuilder.AppendLine("User name : " + Environment.UserName);
-                var mOS = new ManagementObjectSearcher("select * from Win32_OperatingSystem");
+                using var mOS = new ManagementObjectSearcher("select * from Win32_OperatingSystem");
+                using var managementObjects = mOS.Get();
                 // Properties that are null are skipped. For example, CSDVersion is null when no
                 // service pack is installed.
-                foreach (var managementBase in mOS.Get())
+                foreach (var managementBase in managementObjects)
                 {
                     if (managementBase["Caption"] != null)
                         stringBuilder.AppendLine("Operating System Name  :  " + managementBase["Caption"]);
@@ -133,8 +134,9 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
             try
             {
                 _loggingManager.Enter();
-                var result = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem")
-                    .Get()
+                using var searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
+                using var managementObjects = searcher.Get();
+                var result = managementObjects
                     .Cast<ManagementObject>()
                     .Select(x => x.GetPropertyValue("Caption"))
                     .FirstOrDefault();
@@ -156,7 +158,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
             try
             {
                 _loggingManager.Enter();
-                var registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
+                using var registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
                 // If the CurrentBuild value is absent, ToString throws. The catch then logs the
                 // error and "Unknown" is returned.
                 return registryKey != null ? registryKey.GetValue("CurrentBuild").ToString() : "Unknown";
@@ -179,7 +181,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                 _loggingManager.Enter();
                 stringBuilder.AppendLine("\n\nDisplaying Processor Name....");
                 // Reads only processor 0. On multi-processor machines the others are not listed.
-                var registryKey = Registry.LocalMachine
+                using var registryKey = Registry.LocalMachine
                     .OpenSubKey(@"Hardware\Description\System\CentralProcessor\0", RegistryKeyPermissionCheck.ReadSubTree);
                 if ((registryKey != null) && (registryKey.GetValue("ProcessorNameString") != null))
                 {

@@ -2,6 +2,8 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.ConfigManager;
 using CydaRel.Tracker.Core.Common.Constants;
@@ -109,7 +111,8 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                         {
                             if (!string.IsNullOrWhiteSpace(userContextAppEntity.UserPassword))
                             {
-                                userContextRegistryStorageKey.SetValue("UserPassword", userContextAppEntity.UserPassword ?? string.Empty);
+                                // Kept encrypted for this Windows user (DPAPI), never as plain text.
+                                userContextRegistryStorageKey.SetValue("UserPassword", Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(userContextAppEntity.UserPassword), null, DataProtectionScope.CurrentUser)));
                             }
                         }
                         if (string.IsNullOrWhiteSpace(nameOfPropertyToUpdate) || nameOfPropertyToUpdate == "UserPreferredTracking")
@@ -242,14 +245,17 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                      var userContextFromRegistryEntity = new UserContextAppEntity();
                      if (userContextRegistryStorageKey != null)
                      {
-                         var userId = new Guid(userContextRegistryStorageKey.GetValue("UserId").ToString());
+                         var userId = new Guid(userContextRegistryStorageKey.GetValue("UserId")?.ToString() ?? Guid.Empty.ToString());
                          var firstName = (string)userContextRegistryStorageKey.GetValue("FirstName");
                          var bearerToken = (string)userContextRegistryStorageKey.GetValue("BearerToken");
                          var companyId = userContextRegistryStorageKey.GetValue("CompanyId")?.ToString() ?? Guid.Empty.ToString();
                          var companyIdAsGuid = new Guid(companyId);
                          var siteUrl = (string)userContextRegistryStorageKey.GetValue("SiteUrl");
                          var emailId = (string)userContextRegistryStorageKey.GetValue("EmailId");
-                         var userPassword = (string)userContextRegistryStorageKey.GetValue("UserPassword");
+                         var protectedPassword = (string)userContextRegistryStorageKey.GetValue("UserPassword");
+                         // A value this user cannot decrypt, such as one kept as plain text, gives no saved password.
+                         var userPassword = protectedPassword == null ? null : Utilities.TryCatchFunc("Reading the saved password",
+                             () => Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(protectedPassword), null, DataProtectionScope.CurrentUser)), null);
                          var offset = userContextRegistryStorageKey.GetValue("UserOffsetMinutes");
                          var companyUrl = (string)userContextRegistryStorageKey.GetValue("CompanyUrl");
                          var backendBasePath = (string)userContextRegistryStorageKey.GetValue("BackendBasePath");

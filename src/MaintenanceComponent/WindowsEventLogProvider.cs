@@ -31,7 +31,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                 // The temp file exists from here on even when no error entries follow, so the
                 // returned file may be empty.
                 string applicationEventsTempFileName = _ioWrapper.PathGetTempFileName();
-                EventLog eventLogger = new EventLog
+                using EventLog eventLogger = new EventLog
                 {
                     Log = applicationLogSource
                 };
