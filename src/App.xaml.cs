@@ -187,11 +187,11 @@ namespace CydaRel.Tracker.Windows
 
         protected override void OnExit(ExitEventArgs exitEventArgs)
         {
-            Utilities.TryCatch(nameof(OnExit), async () =>
+            Utilities.TryCatch(nameof(OnExit), () =>
             {
                 // Each CrashSync call passes a label naming its trigger: exit, crash type, logoff
-                // or shutdown.
-                await _dayActivitySummaryService.CrashSync("Exit").ConfigureAwait(false);
+                // or shutdown. It is waited for: the process ends once OnExit returns.
+                _dayActivitySummaryService.CrashSync("Exit").Wait();
             });
         }
 
@@ -265,9 +265,10 @@ namespace CydaRel.Tracker.Windows
             // message text.
             _loggingManager.Error("CurrentDomain_UnhandledException - On Exit of Application..." +
                                   unhandledExceptionEventArgs?.ExceptionObject);
-            Utilities.TryCatch(nameof(CurrentDomain_UnhandledException), async () =>
+            // Waited for: the runtime ends the process once this handler returns.
+            Utilities.TryCatch(nameof(CurrentDomain_UnhandledException), () =>
             {
-                await _dayActivitySummaryService.CrashSync("Domain Unhandled Exception").ConfigureAwait(false);
+                _dayActivitySummaryService.CrashSync("Domain Unhandled Exception").Wait();
             });
         }
 
