@@ -89,8 +89,8 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
 
 
                     // Whitespace-only QuestionJson counts as no questions. A JSON null gives an
-                    // empty list. Malformed JSON leaves the previous CurrentBreakQuestions and
-                    // index as they were.
+                    // empty list. Malformed JSON is logged and gives no questions, so none of the
+                    // previous reason's stay.
                     if (!string.IsNullOrWhiteSpace(_trackingRepresentationViewModel.SelecetdBreakReason.QuestionJson))
                     {
                         // Convert the JSON string into a list of BreakQuestion objects.
@@ -101,8 +101,10 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
                             // Each newly picked reason starts again at its first question.
                             _trackingRepresentationViewModel.CurrentQuestionIndex = 0;
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            _loggingManager.Error("Error at reading the break questions in BreakOptionsControl" + ex.Message + ex, null, null);
+                            _trackingRepresentationViewModel.CurrentBreakQuestions = new ObservableCollection<BreakQuestion>();
                         }
                     }
                     else

@@ -152,7 +152,8 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
                     try
                     {
                         // A JSON "null" yields an empty question list. If parsing throws, the
-                        // previous questions and index stay as they were.
+                        // questions stay as setting SelectedBreakReason left them: the view model
+                        // reads them from the configuration and logs the same error.
                         var breakQuestions =
                             JsonConvert.DeserializeObject<List<BreakQuestion>>(_idleTimeConfirmationViewModel
                                 .SelectedBreakReason.QuestionJson);

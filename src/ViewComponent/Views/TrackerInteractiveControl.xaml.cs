@@ -666,7 +666,9 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
                 // Kept in a field because the status dot and the placeholder window reuse it.
                 appIcon = LoadBrandTrayIcon();
 
-                // Assigns the shared static field, replacing whatever it referenced.
+                // The shared static field is replaced; the icon it held is removed first, so only
+                // one shows.
+                DisposeTrayIcon();
                 _notifyIcon = new NotifyIcon()
                 {
                     Icon = appIcon ?? SystemIcons.Application,
@@ -849,14 +851,14 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
                         }
 
                         // Blocking screens: other instances are closed first so only this one
-                        // covers the displays. The full-screen layout is skipped when TaskTracker
-                        // mode keeps the window hidden.
+                        // covers the displays. The full-screen layout, with its overlays on the
+                        // other screens, is skipped when TaskTracker mode keeps the window hidden.
                         if (idleFullVisible && _inMemoryDb.TrackerConfigFromServer.TrackerSettings.BlockScreensOnIdle)
                         {
                             CloseOtherInstances(InstanceId);
-                            ToggleFullScreenOverlay(true);
                             if (!IsTaskTrackerWindowSuppressed())
                             {
+                                ToggleFullScreenOverlay(true);
                                 CenterViewOnPrimaryScreen(true);
                             }
                         }

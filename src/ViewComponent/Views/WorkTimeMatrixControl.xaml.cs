@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -121,7 +122,7 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
             BreakReason.ApplyTemplate();
             _taskWrapper.ExecuteFunctionInUiThread(string.Empty, () =>
             {
-                BreakReason.SelectedItem = _workMatrixActionViewModel.BreakReasonsCollection?[0];
+                BreakReason.SelectedItem = _workMatrixActionViewModel.BreakReasonsCollection?.FirstOrDefault();
             });
         }       
 
@@ -132,7 +133,7 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
                 // A null selection falls back to the first reason and clears the comment.
                 if (BreakReason.SelectedItem == null)
                 {
-                    BreakReason.SelectedItem = _workMatrixActionViewModel.BreakReasonsCollection?[0];
+                    BreakReason.SelectedItem = _workMatrixActionViewModel.BreakReasonsCollection?.FirstOrDefault();
                     _workMatrixActionViewModel.Comment = null;
                 }
             });

@@ -67,6 +67,11 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views.TaskTracker.Dialogs
         // what the user typed).
         private readonly HashSet<ComboBox> _selectAllDoneFor = new HashSet<ComboBox>();
 
+        // The empty-list popup listeners, kept so OnClosed can remove them from the descriptors'
+        // static table, which would otherwise keep this dialog alive.
+        private EventHandler _projectEmptyPopupHandler;
+        private EventHandler _activityEmptyPopupHandler;
+
         public AddTaskDialog()
         {
             InitializeComponent();
@@ -130,10 +135,12 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views.TaskTracker.Dialogs
 
             // Both triggers are needed. Typing can filter the list down to zero while the dropdown
             // is open, and the dropdown can also open on a list that is already empty.
-            dropdownOpenDescriptor.AddValueChanged(ProjectCombo,  (_, __) => UpdateEmptyPopup(ProjectCombo,  ProjectEmptyPopup));
-            hasItemsDescriptor.AddValueChanged    (ProjectCombo,  (_, __) => UpdateEmptyPopup(ProjectCombo,  ProjectEmptyPopup));
-            dropdownOpenDescriptor.AddValueChanged(ActivityCombo, (_, __) => UpdateEmptyPopup(ActivityCombo, ActivityEmptyPopup));
-            hasItemsDescriptor.AddValueChanged    (ActivityCombo, (_, __) => UpdateEmptyPopup(ActivityCombo, ActivityEmptyPopup));
+            _projectEmptyPopupHandler  = (_, __) => UpdateEmptyPopup(ProjectCombo,  ProjectEmptyPopup);
+            _activityEmptyPopupHandler = (_, __) => UpdateEmptyPopup(ActivityCombo, ActivityEmptyPopup);
+            dropdownOpenDescriptor.AddValueChanged(ProjectCombo,  _projectEmptyPopupHandler);
+            hasItemsDescriptor.AddValueChanged    (ProjectCombo,  _projectEmptyPopupHandler);
+            dropdownOpenDescriptor.AddValueChanged(ActivityCombo, _activityEmptyPopupHandler);
+            hasItemsDescriptor.AddValueChanged    (ActivityCombo, _activityEmptyPopupHandler);
 
             // Input priority lets the focus call run after the loaded-time layout and combo setup,
             // so NameBox ends up with focus.
@@ -554,6 +561,16 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views.TaskTracker.Dialogs
             // OnDialogLoaded.
             if (_trackerVm is INotifyPropertyChanged npc)
                 npc.PropertyChanged -= OnTrackerVmPropertyChanged;
+            // The empty-list popup listeners go too, once OnDialogLoaded has added them.
+            if (_projectEmptyPopupHandler != null)
+            {
+                foreach (var property in new[] { ComboBox.IsDropDownOpenProperty, ItemsControl.HasItemsProperty })
+                {
+                    var descriptor = DependencyPropertyDescriptor.FromProperty(property, typeof(ComboBox));
+                    descriptor.RemoveValueChanged(ProjectCombo, _projectEmptyPopupHandler);
+                    descriptor.RemoveValueChanged(ActivityCombo, _activityEmptyPopupHandler);
+                }
+            }
             base.OnClosed(e);
         }
     }

@@ -61,7 +61,7 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views.TaskTracker.Shell
             // the wrong state.
             TimerBorder.Style = (Style)FindResource("SideBarMenuBorderSelectedStyle");
             TimerText.Foreground = (Brush)Application.Current.Resources["PrimaryHueMidBrush"];
-            TimerImage.Source = (ImageSource)FindResource("TimerWhiteColorImage");
+            TimerImage.Source = (ImageSource)FindResource("TaskWhiteTimerImage");
 
             // The lambda captures this control, so the view model keeps the control reachable for
             // as long as the view model lives. The subscription is never removed.
@@ -240,7 +240,7 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views.TaskTracker.Shell
                 if (PlayPauseLegacyGrid != null) PlayPauseLegacyGrid.LayoutTransform = Transform.Identity;
                 if (PlayPauseMode3Grid != null) PlayPauseMode3Grid.LayoutTransform = Transform.Identity;
 
-                if (LogoWordmark != null) LogoWordmark.Visibility = Visibility.Collapsed;
+                if (LogoWordmark != null) LogoWordmark.Visibility = Visibility.Visible;
                 if (LogoFavicon != null) LogoFavicon.Visibility = Visibility.Collapsed;
 
                 // Restore the left-aligned icon + label layout (12 px left pad).
