@@ -52,6 +52,10 @@ namespace CydaRel.Tracker.Windows.ActivityComponent
         private InactivityPowerActionFailureEnum _lastFailureReason;
         private int _lastFailureNativeCode;
 
+        // The Win32 error of TryEnableShutdownPrivilege's failed step, taken before logging and
+        // CloseHandle can change the last error.
+        private int _shutdownPrivilegeError;
+
         public WindowsPowerActionService(ILoggingManager loggingManager)
         {
             _loggingManager = loggingManager;
@@ -91,7 +95,7 @@ namespace CydaRel.Tracker.Windows.ActivityComponent
                         {
                             RecordFailure(
                                 InactivityPowerActionFailureEnum.PrivilegeUnavailable,
-                                Marshal.GetLastWin32Error());
+                                _shutdownPrivilegeError);
                             break;
                         }
 
@@ -115,7 +119,7 @@ namespace CydaRel.Tracker.Windows.ActivityComponent
                         {
                             RecordFailure(
                                 InactivityPowerActionFailureEnum.PrivilegeUnavailable,
-                                Marshal.GetLastWin32Error());
+                                _shutdownPrivilegeError);
                             break;
                         }
 
@@ -423,8 +427,9 @@ namespace CydaRel.Tracker.Windows.ActivityComponent
                 // whenever it was opened.
                 if (!OpenProcessToken(GetCurrentProcess(), TOKEN_ADJUST_PRIVILEGES | TOKEN_QUERY, out tokenHandle))
                 {
+                    _shutdownPrivilegeError = Marshal.GetLastWin32Error();
                     _loggingManager.Info(
-                        $"Power action: OpenProcessToken failed (error {Marshal.GetLastWin32Error()}).");
+                        $"Power action: OpenProcessToken failed (error {_shutdownPrivilegeError}).");
                     return false;
                 }
 
@@ -436,8 +441,9 @@ namespace CydaRel.Tracker.Windows.ActivityComponent
 
                 if (!LookupPrivilegeValue(null, SE_SHUTDOWN_NAME, out newState.Luid))
                 {
+                    _shutdownPrivilegeError = Marshal.GetLastWin32Error();
                     _loggingManager.Info(
-                        $"Power action: LookupPrivilegeValue failed (error {Marshal.GetLastWin32Error()}).");
+                        $"Power action: LookupPrivilegeValue failed (error {_shutdownPrivilegeError}).");
                     return false;
                 }
 
@@ -447,6 +453,7 @@ namespace CydaRel.Tracker.Windows.ActivityComponent
                 // Must be read straight after AdjustTokenPrivileges, because a true return can
                 // still carry ERROR_NOT_ALL_ASSIGNED.
                 int lastError = Marshal.GetLastWin32Error();
+                _shutdownPrivilegeError = lastError;
 
                 if (!adjusted)
                 {

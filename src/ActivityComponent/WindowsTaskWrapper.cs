@@ -140,15 +140,15 @@ namespace CydaRel.Tracker.Windows.ActivityComponent
             return Utilities.TryCatchFunc<Task<T>>(description ?? "", () =>
             {
                 T returnValue = default(T);
-                // Blocks the caller until the UI thread has run func; with no Application it
-                // returns default(T).
+                // Blocks the caller until the UI thread has run func; with no Application, or
+                // when the dispatcher call throws, it returns default(T).
                 Application.Current?.Dispatcher.Invoke(() =>
                 {
                     returnValue = Utilities.TryCatchFunc(description ?? "", func, default(T));
                 });
 
                 return Task.FromResult<T>(returnValue);
-            }, default(Task<T>));
+            }, Task.FromResult(default(T)));
         }
     }
 }
