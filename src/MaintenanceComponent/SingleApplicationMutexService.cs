@@ -29,7 +29,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
         private readonly ICydaRelDerivedConstantsProvider _cydaRelDerivedConstantsProvider;
         private readonly IIoWrapper _ioWrapper;
         private string _uniqueMutexName;
-        private string _uniqueEventName1;
+        private string _uniqueEventName;
         private FileStream _writeStream;
         private int _initialized;
 
@@ -71,7 +71,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
             {
                 // Both names are the module name plus a fixed suffix. Every process of the same
                 // module computes the same names, and different modules do not share them.
-                _uniqueEventName1=_configManager.ProductModuleName+"1d2bc787-2a3a-41bf-84dc-d062c6a1878d";
+                _uniqueEventName=_configManager.ProductModuleName+"1d2bc787-2a3a-41bf-84dc-d062c6a1878d";
                 _uniqueMutexName=_configManager.ProductModuleName+"fbc0ddad-ab4f-43ff-9b49-a8485a3046b8";
 
                 // File.OpenWrite opens with no sharing, and the stream is kept in _writeStream.
@@ -92,7 +92,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                             {
                                 // OpenExisting throws if the running copy has not yet created the
                                 // event. The catch keeps that from skipping the kill below.
-                                EventWaitHandle.OpenExisting(_uniqueEventName1).Set();
+                                EventWaitHandle.OpenExisting(_uniqueEventName).Set();
                             }
                             catch (Exception exception)
                             {
@@ -123,7 +123,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                 Mutex=new Mutex(true, _uniqueMutexName, out var mutexWasCreated);
                 // Auto-reset: each Set releases a single WaitOne and then resets, so one launch
                 // brings the window forward once.
-                var eventWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset, _uniqueEventName1);
+                var eventWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset, _uniqueEventName);
                 // Keeps the mutex reachable at least up to this point, so it is not collected
                 // while this method runs.
                 GC.KeepAlive(Mutex);

@@ -264,10 +264,10 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                          var idleTimeAlert = (int?)userContextRegistryStorageKey.GetValue("IdleTimeAlertInMin");
                          var windowsInteractiveAutoUpdatePath = (string)userContextRegistryStorageKey.GetValue("WindowsInteractiveAutoUpdatePath");
                          var windowsSilentAutoUpdatePath = (string)userContextRegistryStorageKey.GetValue("WindowsSilentAutoUpdatePath");
-                         var macSilentAutoUpdatePath = (string)userContextRegistryStorageKey.GetValue("MacInteractiveAutoUpdatePath");
-                         var macInteractiveAutoUpdatePath = (string)userContextRegistryStorageKey.GetValue("MacSilentAutoUpdatePath");
-                         var linuxSilentAutoUpdatePath = (string)userContextRegistryStorageKey.GetValue("LinuxInteractiveAutoUpdatePath");
-                         var linuxInteractiveAutoUpdatePath = (string)userContextRegistryStorageKey.GetValue("LinuxSilentAutoUpdatePath");
+                         var macInteractiveAutoUpdatePath = (string)userContextRegistryStorageKey.GetValue("MacInteractiveAutoUpdatePath");
+                         var macSilentAutoUpdatePath = (string)userContextRegistryStorageKey.GetValue("MacSilentAutoUpdatePath");
+                         var linuxInteractiveAutoUpdatePath = (string)userContextRegistryStorageKey.GetValue("LinuxInteractiveAutoUpdatePath");
+                         var linuxSilentAutoUpdatePath = (string)userContextRegistryStorageKey.GetValue("LinuxSilentAutoUpdatePath");
                          var employeeCode = (string)userContextRegistryStorageKey.GetValue("EmployeeCode");
                          var hybridWorkBasePathUrl = (string)userContextRegistryStorageKey.GetValue("HybridWorkBasePathUrl");
                          var runningElsewhereInfoJson = (string)userContextRegistryStorageKey.GetValue("RunningElsewhereInfoJson");
@@ -318,8 +318,8 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                          userContextFromRegistryEntity.SetWithoutSavingBack(userId, firstName, bearerToken,
                             companyIdAsGuid, siteUrl, emailId, userPassword, offsetMinutes, isAutoStartTrackerNullValue, userPreferredTrackingMode,
                             isUserLoggedOutVal, selectedBreakReminderIndex, companyUrl, backendBasePath,
-                            trackerBasePath, signalRBasePath, idleTimeAlert, windowsInteractiveAutoUpdatePath, windowsSilentAutoUpdatePath, macSilentAutoUpdatePath, macInteractiveAutoUpdatePath,
-                            linuxSilentAutoUpdatePath, linuxInteractiveAutoUpdatePath, employeeCode, hybridWorkBasePathUrl);
+                            trackerBasePath, signalRBasePath, idleTimeAlert, windowsInteractiveAutoUpdatePath, windowsSilentAutoUpdatePath, macInteractiveAutoUpdatePath, macSilentAutoUpdatePath,
+                            linuxInteractiveAutoUpdatePath, linuxSilentAutoUpdatePath, employeeCode, hybridWorkBasePathUrl);
                          if (!string.IsNullOrEmpty(runningElsewhereInfoJson))
                              userContextFromRegistryEntity.RunningElsewhereInfoJson = runningElsewhereInfoJson;
                          if (!string.IsNullOrWhiteSpace(ettBasePath))

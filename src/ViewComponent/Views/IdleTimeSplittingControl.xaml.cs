@@ -205,7 +205,7 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
                     {
                         // The view model gets a new instance built from the list item, not the
                         // list item itself.
-                        var breakOptionWithOutDescription = new BreakReasonsModel()
+                        var breakOptionCopy = new BreakReasonsModel()
                         {
                             Id = breakOption.Id,
                             BreakReason = breakOption.BreakReason,
@@ -214,9 +214,9 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
                             IsProductive = breakOption.IsProductive,
                         };
 
-                        this._idleTimeConfirmationViewModel.SelectedBreakReason = breakOptionWithOutDescription;
+                        this._idleTimeConfirmationViewModel.SelectedBreakReason = breakOptionCopy;
 
-                        if (breakOptionWithOutDescription.Id == this._idleTimeConfirmationViewModel.OthersBreakReasonId)
+                        if (breakOptionCopy.Id == this._idleTimeConfirmationViewModel.OthersBreakReasonId)
                         {
                             this._idleTimeConfirmationViewModel.IsOtherOptionSelected = true;
                         }
@@ -227,9 +227,9 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
 
                         // A reason's preset description replaces whatever was typed. A reason with
                         // none clears the view model and the text box.
-                        if (!string.IsNullOrEmpty(breakOptionWithOutDescription.Description))
+                        if (!string.IsNullOrEmpty(breakOptionCopy.Description))
                         {
-                            this._idleTimeConfirmationViewModel.WorkDescription = breakOptionWithOutDescription.Description;
+                            this._idleTimeConfirmationViewModel.WorkDescription = breakOptionCopy.Description;
                             this.CompleteWorkingTimeDescription.Text = this._idleTimeConfirmationViewModel.WorkDescription;
                         }
                         else
@@ -240,7 +240,7 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
 
                         // The chosen reason's name is shown in the search box laid over the hidden
                         // combo. TextBox_GotFocus swaps them back.
-                        this.SearchTextBox.Text = breakOptionWithOutDescription.BreakReason;
+                        this.SearchTextBox.Text = breakOptionCopy.BreakReason;
                         this.SearchTextBox.Visibility = Visibility.Visible;
                         this.BreakReason.Visibility = Visibility.Hidden;
                     }
@@ -399,8 +399,8 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
         {
             // Any other selected item (such as the grid's new-item row) gives null, like no
             // selection, and loads nothing.
-            var dataGrid = this.IdleSplitsDataGrid.SelectedItem as ActivityLogAppEntity;
-            this.InitilaizeSplitTimings(dataGrid);
+            var selectedLogEntity = this.IdleSplitsDataGrid.SelectedItem as ActivityLogAppEntity;
+            this.InitilaizeSplitTimings(selectedLogEntity);
         }
 
         private void InitilaizeSplitTimings(ActivityLogAppEntity logEntity)

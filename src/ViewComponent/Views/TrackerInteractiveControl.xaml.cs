@@ -1028,10 +1028,10 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
             {
                 if (_trackerInteractiveViewModel != null)
                 {
-                    var trackerInteractiveViewModel = Core.ApplicationUnityConfig.UnityContainer.Resolve<IUserNotificationViewModel>();
+                    var userNotificationViewModel = Core.ApplicationUnityConfig.UnityContainer.Resolve<IUserNotificationViewModel>();
 
                     // if popup not visible then visible it
-                    if (trackerInteractiveViewModel is { IsVisible: false })
+                    if (userNotificationViewModel is { IsVisible: false })
                     {
                         _trackerInteractiveViewModel.IsPlayStorePopupVisible = true;
                     }
@@ -1109,10 +1109,10 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
             {
                 if (_trackerInteractiveViewModel != null)
                 {
-                    var trackerInteractiveViewModel = Core.ApplicationUnityConfig.UnityContainer.Resolve<IUserNotificationViewModel>();
+                    var userNotificationViewModel = Core.ApplicationUnityConfig.UnityContainer.Resolve<IUserNotificationViewModel>();
 
                     // if popup not visible then visible it
-                    if (trackerInteractiveViewModel is { IsVisible: false })
+                    if (userNotificationViewModel is { IsVisible: false })
                     {
                         _trackerInteractiveViewModel.IsAppStorePopupVisible = true;
                     }

@@ -18,8 +18,7 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
         public TrackerUsageViewControl()
         {
             InitializeComponent();
-            var trackingRepresentationViewModel = ApplicationUnityConfig.UnityContainer.Resolve<ITrackerUsageViewModel>();
-            DataContext = trackingRepresentationViewModel;
+            DataContext = ApplicationUnityConfig.UnityContainer.Resolve<ITrackerUsageViewModel>();
         }
 
         /// <summary>
