@@ -214,9 +214,9 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                 _loggingManager.Enter($"{nameof(UpdateAppToLatestVersion)}()");
                 string baseTrackerPath = string.Empty;
                 string processName = Process.GetCurrentProcess().ProcessName;
-                // A process name starting with "svcvtt" is treated as the silent build and uses
-                // the silent update path.
-                bool isSilentMode = processName!.StartsWith("svcvtt", StringComparison.OrdinalIgnoreCase);
+                // A process name starting with the silent installer name is treated as the silent
+                // build and uses the silent update path.
+                bool isSilentMode = processName!.StartsWith(AppConstants.SilentInstallerFileName, StringComparison.OrdinalIgnoreCase);
                 _loggingManager.Info($"Auto update the agent where processName => {processName} and isSilentMode => {isSilentMode}");
                 if (isSilentMode)
                 {

@@ -411,8 +411,8 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
             this.SizeToContent = System.Windows.SizeToContent.Manual;
             // Shell size plus the 22 margin on each side: 560 + 44 = 604 wide, 600 + 44 = 644
             // high, matching the XAML size and the MainBorder margin.
-            this.Width = 560 + (22 * 2);
-            this.Height = 600 + (22 * 2);
+            this.Width = ShellWidth + WindowChrome;
+            this.Height = ShellHeight + WindowChrome;
         }
 
         private (double ScaleX, double ScaleY) GetDpiScaleSafely()
@@ -455,8 +455,8 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
         }
 
         /// <summary>
-        /// The same sizes appear as literals in OnLoaded, the centering fallback and the overlay
-        /// restore. Change them together.
+        /// The shell's size and the shadow margin around it; OnLoaded, the centering fallback and
+        /// the overlay restore size the window from them.
         /// </summary>
         const double ShellWidth = 560;
         const double ShellHeight = 600;
@@ -503,8 +503,8 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
                 var screenWidth = System.Windows.SystemParameters.PrimaryScreenWidth;
                 var screenHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
 
-                double windowWidth = this.ActualWidth > 0 ? this.ActualWidth : 560 + (22 * 2);
-                double windowHeight = this.ActualHeight > 0 ? this.ActualHeight : 600 + (22 * 2);
+                double windowWidth = this.ActualWidth > 0 ? this.ActualWidth : ShellWidth + WindowChrome;
+                double windowHeight = this.ActualHeight > 0 ? this.ActualHeight : ShellHeight + WindowChrome;
 
                 // Calculate centered position
                 double x = (screenWidth - windowWidth) / 2;
@@ -609,8 +609,8 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
 
                 this.Topmost = false;
                 this.SizeToContent = System.Windows.SizeToContent.Manual;
-                this.Width = 560 + (22 * 2);
-                this.Height = 600 + (22 * 2);
+                this.Width = ShellWidth + WindowChrome;
+                this.Height = ShellHeight + WindowChrome;
                 this.WindowStyle = WindowStyle.None;
 
                 // EnsureHandle creates the handle if needed, so Screen.FromHandle can find the
