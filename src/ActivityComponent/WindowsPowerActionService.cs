@@ -174,7 +174,7 @@ namespace CydaRel.Tracker.Windows.ActivityComponent
                     IntPtr.Zero,
                     0,
                     buffer,
-                    (uint)SystemPowerCapabilitiesBufferBytes);
+                    SystemPowerCapabilitiesBufferBytes);
 
                 // A nonzero NTSTATUS means the flags are unreadable; returning true lets
                 // SetSuspendState decide instead of refusing a machine that may well sleep.

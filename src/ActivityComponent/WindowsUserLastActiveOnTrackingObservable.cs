@@ -129,7 +129,7 @@ namespace CydaRel.Tracker.Windows.ActivityComponent
                 // with its UTC time.
                 if (_inMemoryDb.TrackerConfigFromServer.TrackerSettings.TrackingBasedOn == TrackingOnEnum.Usage)
                 {
-                    var eventArgs = new Core.ActivityComponent.TrackingProcessors.Interfaces.UserActivityEventArgs()
+                    var eventArgs = new UserActivityEventArgs()
                     {
                         TrackedDateTime = activityDateTime,
                     };

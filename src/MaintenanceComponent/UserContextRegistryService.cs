@@ -94,7 +94,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                         }
                         if (string.IsNullOrWhiteSpace(nameOfPropertyToUpdate) || nameOfPropertyToUpdate == "IsAutoStartTracker")
                         {
-                            userContextRegistryStorageKey.SetValue("IsAutoStartTracker", (!userContextAppEntity.IsAutoStartTracker.HasValue || userContextAppEntity.IsAutoStartTracker.Value) ? true : false);
+                            userContextRegistryStorageKey.SetValue("IsAutoStartTracker", !userContextAppEntity.IsAutoStartTracker.HasValue || userContextAppEntity.IsAutoStartTracker.Value);
 
                             _loggingManager.Info($"Saving User context: {nameOfPropertyToUpdate} => {userContextAppEntity.IsAutoStartTracker}");
                         }
@@ -293,7 +293,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
                          }
                          else
                          {
-                             isAutoStartTrackerNullValue = isAutoStartTracker != null && (string)isAutoStartTracker == "True" ? true : false;
+                             isAutoStartTrackerNullValue = isAutoStartTracker != null && (string)isAutoStartTracker == "True";
                          }
 
                          var userPreferredTracking = userContextRegistryStorageKey.GetValue("UserPreferredTracking");
@@ -307,7 +307,7 @@ namespace CydaRel.Tracker.Windows.MaintenanceComponent
 
                          bool isUserLoggedOutVal;
                          if (isUserLoggedOut != null)
-                             isUserLoggedOutVal = (string)isUserLoggedOut == "True" ? true : false;
+                             isUserLoggedOutVal = (string)isUserLoggedOut == "True";
                          else
                              isUserLoggedOutVal = false;
                          int selectedBreakReminderIndex = 0;

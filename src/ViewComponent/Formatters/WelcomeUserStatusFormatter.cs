@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using CydaRel.Tracker.Core.ConfigComponent.Models;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using Unity;
 
@@ -36,7 +35,7 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Formatters
 
                 // Stopped, not finished, but inside an active shift is shown as a break; with no
                 // active shift the greeting stays empty.
-                if (inMemoryDb.IsThereAnActiveShiftNow((ApplicationDateTimeEntity)null))
+                if (inMemoryDb.IsThereAnActiveShiftNow(null))
                 {
                     return ", Enjoy the break!";
                 }

@@ -70,8 +70,8 @@ namespace CydaRel.Tracker.Windows.ViewComponent.Views
         /// across all instances). Used by <see cref="CloseOtherInstances"/> to close duplicates.
         /// Instances are removed in the constructor's Closed handler.
         /// </summary>
-        private static readonly System.Collections.Generic.List<TrackerInteractiveControl> ActiveInstances =
-            new System.Collections.Generic.List<TrackerInteractiveControl>();
+        private static readonly List<TrackerInteractiveControl> ActiveInstances =
+            new List<TrackerInteractiveControl>();
 
         /// <summary>First TrackerInteractiveControl that is still open.</summary>
         public static TrackerInteractiveControl CurrentInstance =>
